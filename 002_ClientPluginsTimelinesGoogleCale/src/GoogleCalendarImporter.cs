@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.AppSettings;
+
+namespace ClientPlugins.Timelines.GoogleCalendar;
+
+public class GoogleCalendarImporter
+{
+    private readonly GoogleCalendarService nz;
+    private readonly GlobalAppSettings oa;
+
+    public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
+    {
+        nz = googleCalendarService;
+        oa = globalAppSettings;
+    }
+
+    public Activity[]
+        GetEvents(
+            string timelineKey,
+            Func<Group> createGroup,
+            Func<Activity> createActivity,
+            string[] calendarIds,
+            DateTime from,
+            DateTime to)
+    {
+        return nz.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
+            .SelectMany(calendarGroup =>
+            {
+                Group group = createGroup();
+                group.Key = calendarGroup.Id;
+                group.GroupKey = group.Key;
+                group.Color = calendarGroup.Color;
+                group.DisplayName = calendarGroup.Name;
+                TimeSpan offset = TimeSpanConverter.xa(OffsetBuilder.wy(oa, null, false));
+
+                return calendarGroup.Events
+                    .Where(calendarEvent => !calendarEvent.IsAllDay
+                        || (calendarEvent.Start.Date <= from - offset && calendarEvent.End.Date >= to - offset))
+                    .Select(calendarEvent =>
+                    {
+                        Activity activity = createActivity();
+                        activity.DisplayName = calendarEvent.Summary;
+                        activity.TextData = calendarEvent.Description
+                            + (!string.IsNullOrEmpty(calendarEvent.Location)
+                                ? StringTable.GetString(12530) + calendarEvent.Location + StringTable.GetString(12725)
+                                : "");
+                        activity.Group = group;
+                        activity.Url = calendarEvent.HtmlLink;
+                        if (calendarEvent.IsAllDay)
+                        {
+                            activity.StartLocalTime = from;
+                            activity.EndLocalTime = to;
+                            activity.IsActive = false;
+                        }
+                        else
+                        {
+                            activity.StartLocalTime = from > calendarEvent.Start ? from : calendarEvent.Start;
+                            activity.EndLocalTime = to < calendarEvent.End ? to : calendarEvent.End;
+                        }
+                        return activity;
+                    });
+            })
+            .ToArray();
+    }
+}

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    public class OutlookCalendarActivityFetcher: IActivityFetcher
+    {
+        readonly ITimelineEntityFactory m_timelineEntityFactory;
+        readonly GlobalAppSettings m_GlobalAppSettings;
+
+        public OutlookCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, GlobalAppSettings globalAppSettings)
+        {
+            this.m_timelineEntityFactory = timelineEntityFactory;
+            m_GlobalAppSettings = globalAppSettings;
+        }
+
+        public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
+        {
+            var timeZone = AppSettingsSingleton.LocationAwareTimeZoneInfo(m_GlobalAppSettings);
+
+            for (int date = endDate; date >= startDate; date--)
+            {
+                OutlookCalendarTimeline timeline1 = (OutlookCalendarTimeline)timeline;
+
+                IEnumerable<Activity> activities = OutlookCalendarData.GetCalendarActivities(
+                    timeline1.Calendars(),
+                    timeline1.ReportSubject(),
+                    () => m_timelineEntityFactory.Create<Group>(timeline1),
+                    () => m_timelineEntityFactory.Create<Activity>(timeline1),
+                    date.ToDateTimeOffset(timeZone),
+                    (date + 1).ToDateTimeOffset(timeZone),
+                    timeZone
+                );
+
+                var activities1 = activities.OrderByDescending(a => a.StartDateTime);
+                foreach (Activity activity in activities1)
+                    yield return activity;
+            }
+        }
+    }
+}

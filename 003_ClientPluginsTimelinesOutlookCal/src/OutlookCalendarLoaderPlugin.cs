@@ -1,0 +1,60 @@
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
+using Oblatix.ManicTime.Client.ActivityTimelines;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.Ioc;
+using Oblatix.ManicTime.Shared.ObjectBuilding;
+using Oblatix.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+
+namespace ClientPlugins.Timelines.OutlookCalendar;
+
+[Plugin]
+public class OutlookCalendarLoaderPlugin
+{
+    readonly ITranslator Translator;
+
+    private const string NameTranslationKey = "ManicTime.Plugin.OutlookCalendar.Name";
+    public const string SourceTypeName = "ManicTime/OutlookCalendar";
+    public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+    public OutlookCalendarLoaderPlugin(IServiceLocator serviceLocator, ITranslator translator,
+        ITimelineTypeRegistry timelineTypeRegistry,
+        ISourceTypeRegistry sourceTypeRegistry, IObjectBuilder objectBuilder, PluginContext pluginContext)
+    {
+        this.Translator = translator;
+
+        var outlookCalendarDayViewLoader = objectBuilder.Build<OutlookCalendarDayViewLoader>();
+
+        var timelineType = new TimelineType(null, TimelineTypeName,
+            /* name getter */
+            () => this.Translator.Translate(NameTranslationKey));
+        timelineTypeRegistry.RegisterTimelineType(timelineType);
+
+        timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName,
+            () => new OutlookCalendarTimeline(timelineType, "Outlook Calendar",
+                timeline => string.Format("Outlook Calendar ({0})", timeline.ExternalId)));
+
+        timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName,
+            () => new SingleGroupActivity());
+
+        sourceTypeRegistry.RegisterDayView(TimelineTypeName, outlookCalendarDayViewLoader);
+
+        sourceTypeRegistry.RegisterSourceType(TimelineTypeName,
+            serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
+
+        var sourceType = new SourceType(TimelineTypeName, 
+            /* name getter */
+            () => this.Translator.Translate(NameTranslationKey),
+            4);
+        
+        sourceType.AddLink(() => WebTopics.HelpAddOutlookTimeline, () => translator.Translate("help"));
+        
+        sourceTypeRegistry.RegisterSourceType(sourceType);
+
+        sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName,
+            objectBuilder.Build<OutlookCalendarActivityFetcher>());
+    } // end constructor;
+} // end class;

@@ -1,0 +1,12 @@
+using Finkit.ManicTime.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
+{
+    public partial class AddOutlookCalendarSourceTimelineView : ViewControl
+    {
+        public AddOutlookCalendarSourceTimelineView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+internal static class UrlPatternMatcher
+{
+    private const int MaxMajorVersion = 15;
+
+    public static bool MatchesUrlPattern(string productName, string processName, int? majorVersion)
+    {
+        if (!productName.StartsWith("Yandex", StringComparison.OrdinalIgnoreCase))
+            return false;
+
+        if (processName?.ToLowerInvariant() != "browser.exe")
+            return false;
+
+        return majorVersion < MaxMajorVersion;
+    }
+}

@@ -39,11 +39,11 @@ namespace Plugins.Acrobat
                 cAVdoc = AcrobatRetreiver.InvokeMember(acrobat, "GetActiveDoc", BindingFlags.InvokeMethod, null);
                 pdDoc = AcrobatRetreiver.InvokeMember(cAVdoc, "GetPDDoc", BindingFlags.InvokeMethod, null);
                 pdDoc1 = AcrobatRetreiver.InvokeMember(pdDoc, "GetInfo", BindingFlags.InvokeMethod, null);
-                object pdDoc2 = AcrobatRetreiver.InvokeMember(pdDoc1, "Item", BindingFlags.GetIndex, null);
+                object pdDoc2 = AcrobatRetreiver.InvokeMember(pdDoc1, "Item", BindingFlags.GetProperty, null);
                 if (pdDoc2 != null) {
                     string path = pdDoc2.ToString();
-                    if (path.Contains("Untitled")) {
-                        path = string.Concat(path.Substring(1, 1), ")", path.Substring(2));
+                    if (!path.Contains("Untitled")) {
+                        path = string.Concat(path.Substring(1, 1), ":", path.Substring(2));
                         path = path.Replace('/', '\\');
     
                         var documentInfo = new DocumentInfo();

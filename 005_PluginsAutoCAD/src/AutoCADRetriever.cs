@@ -13,6 +13,11 @@ public class AutoCADRetriever : DocumentRetreiverBase
         return application?.FileName?.EndsWith("acad.exe", StringComparison.OrdinalIgnoreCase) == true;
     }
 
+    protected override DocumentInfo? GetDocumentInfo(ApplicationInfo? application)
+    {
+        return GetFilePathFromAutoCAD();
+    }
+
     private DocumentInfo? GetFilePathFromAutoCAD()
     {
         DocumentInfo? result = null;
@@ -21,10 +26,10 @@ public class AutoCADRetriever : DocumentRetreiverBase
 
         try
         {
-            acadApplication = Marshal.GetActiveObject("AutoCAD.Application");
+            acadApplication = ComHelper.GetActiveObject("AutoCAD.Application");
 
-            var activeDoc = ReflectionDynamicWrapperExtension.ToDynamic(acadApplication).ActiveDocument;
-            var name = ReflectionDynamicWrapperExtension.ToDynamic(activeDoc).Name;
+            var activeDoc = ReflectionDynamicWrapperExtension.AsDynamic(acadApplication).ActiveDocument;
+            var name = ReflectionDynamicWrapperExtension.AsDynamic(activeDoc).Name;
 
             if (string.IsNullOrEmpty(name))
             {

@@ -18,6 +18,11 @@ namespace Plugins.Visio
             return application.ExecutablePath.EndsWith(ResourceStrings.GetString(9512), StringComparison.OrdinalIgnoreCase);
         }
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            return GetDocumentInfo();
+        }
+
         private DocumentInfo GetDocumentInfo()
         {
             DocumentInfo result = null;

@@ -9,7 +9,7 @@ internal static class UrlPatternMatcher
         if (!productName.StartsWith("Yandex", StringComparison.OrdinalIgnoreCase))
             return false;
 
-        if (processName?.ToLowerInvariant() != "browser.exe")
+        if (processName?.ToLowerInvariant() != "browser")
             return false;
 
         return majorVersion < MaxMajorVersion;

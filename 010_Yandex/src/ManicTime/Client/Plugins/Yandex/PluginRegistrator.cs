@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 
-using Oblatix.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins;
 using ManicTime.Client.Plugins.Yandex;
 using Microsoft.Extensions.Logging;
 

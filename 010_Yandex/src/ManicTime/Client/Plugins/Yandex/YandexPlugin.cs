@@ -3,8 +3,6 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.Logging;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 using Plugins.Common;
-using ManicTime.Client.Tracker.EventTracking.AdditionalDataProviders.ApplicationTracking;
-using ManicTime.Client.Tracker.Win.EventTracking.AdditionalDataProviders.ApplicationTracking;
 
 namespace ManicTime.Client.Plugins.Yandex
 {

@@ -84,7 +84,7 @@ public sealed class Commands
             }
             catch (Exception ex)
             {
-                output.WriteLine($"error from {retriever.GetType().Name}: {ex.GetBaseException().Message}");
+                output.WriteLine($"error from {retriever.GetType().Name}: {FirstLine(ex)}");
             }
         }
         output.WriteLine("no document");
@@ -101,7 +101,7 @@ public sealed class Commands
             }
             catch (Exception ex)
             {
-                output.WriteLine($"error from {provider.GetType().Name}: {ex.GetBaseException().Message}");
+                output.WriteLine($"error from {provider.GetType().Name}: {FirstLine(ex)}");
             }
         }
     }
@@ -129,7 +129,7 @@ public sealed class Commands
             }
             catch (Exception ex)
             {
-                output.WriteLine($"error: {ex.GetBaseException().Message}");
+                output.WriteLine($"error: {FirstLine(ex)}");
             }
             return;
         }
@@ -139,10 +139,12 @@ public sealed class Commands
             (results, error) => done.TrySetResult((results?.GetValueOrDefault(timeline)?.Activities, error)));
         var (activities, loadError) = done.Task.GetAwaiter().GetResult();
         if (loadError != null)
-            output.WriteLine($"error: {loadError.GetBaseException().Message}");
+            output.WriteLine($"error: {FirstLine(loadError)}");
         foreach (var activity in activities ?? Array.Empty<Activity>())
             Print(activity);
     }
+
+    private static string FirstLine(Exception error) => error.GetBaseException().Message.Split('\n')[0].TrimEnd();
 
     private void Print(Activity activity) =>
         output.WriteLine($"{activity.StartLocalTime:yyyy-MM-dd HH:mm} - {activity.EndLocalTime:yyyy-MM-dd HH:mm} {activity.DisplayName}" +

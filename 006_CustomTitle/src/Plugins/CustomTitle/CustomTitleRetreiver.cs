@@ -70,7 +70,7 @@ namespace Plugins.CustomTitle
 			{
 				if (this.CommonRulesFilePath != null)
 				{
-					DocumentInfo cachedDocumentInfo = this.cache.Get(application);
+					DocumentInfo cachedDocumentInfo = this.cache.GetOrClearFromCache(application);
 
 					if (cachedDocumentInfo != null)
 						return cachedDocumentInfo;
@@ -82,12 +82,12 @@ namespace Plugins.CustomTitle
 
 						if (rule.Format != null)
 						{
-							if (!this.GetTitle(application.FilePath, rule.Pattern, rule.Format, out documentPath))
+							if (!this.GetTitle(application.MainWindowTitle, rule.Pattern, rule.Format, out documentPath))
 								continue;
 						}
 						else
 						{
-							Match title = Regex.Match(application.FilePath, rule.Pattern);
+							Match title = Regex.Match(application.MainWindowTitle, rule.Pattern);
 
 							if (title.Success && title.Groups.Count >= 2)
 							{
@@ -105,12 +105,12 @@ namespace Plugins.CustomTitle
 						{
 							if (rule.Suffix != null)
 							{
-								if (!this.GetTitle(application.FilePath, rule.Prefix, rule.Suffix, out finalTitle))
+								if (!this.GetTitle(application.MainWindowTitle, rule.Prefix, rule.Suffix, out finalTitle))
 									continue;
 							}
 							else
 							{
-								Match title = Regex.Match(application.FilePath, rule.Prefix);
+								Match title = Regex.Match(application.MainWindowTitle, rule.Prefix);
 
 								if (title.Success && title.Groups.Count >= 2)
 								{
@@ -141,8 +141,8 @@ namespace Plugins.CustomTitle
 								info.SetBrowserUrl(@"about:blank");
 								documentInfo = info;
 
-								if (found && (path != null || this.cache.IsEnabled(true)))
-									this.cache.Set(application, documentInfo);
+								if (found && (path != null || this.cache.CheckJumpListFileRetryExceeded(true)))
+									this.cache.Cache(application, documentInfo);
 							}
 							else
 							{
@@ -151,7 +151,7 @@ namespace Plugins.CustomTitle
 								info.SetBrowserUrl(@"about:blank");
 								documentInfo = info;
 
-								this.cache.Set(application, documentInfo);
+								this.cache.Cache(application, documentInfo);
 							}
 							return documentInfo;
 						}
@@ -188,7 +188,7 @@ namespace Plugins.CustomTitle
 			{
 				this.StopCommonRulesWatcher();
 				this.commonRulesWatcher = new CustomTitleFileWatcher(this.CommonRulesFilePath);
-				this.commonRulesWatcher.Updated += this.OnUpdated;
+				this.commonRulesWatcher.Changed += this.OnUpdated;
 				this.commonRulesWatcher.Start();
 			}
 			catch (Exception ex)
@@ -202,7 +202,7 @@ namespace Plugins.CustomTitle
 			if (this.commonRulesWatcher == null)
 				return;
 
-			this.commonRulesWatcher.Updated -= this.OnUpdated;
+			this.commonRulesWatcher.Changed -= this.OnUpdated;
 			this.commonRulesWatcher.Stop();
 			this.commonRulesWatcher = null;
 		}
@@ -228,7 +228,7 @@ namespace Plugins.CustomTitle
 
 				string[] lines = text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
-				return lines.Where(x => !x.StartsWith("*") && x.Split('\t').Length > 0).Select(s =>
+				return lines.Where(x => !x.StartsWith("*") && x.Split('\t').Length > 1).Select(s =>
 				{
 					var parts = s.Split('\t', StringSplitOptions.None);
 					return new RuleEntry

@@ -27,17 +27,17 @@ public class PluginRegistrator : IDisposable
         OnSettingsChanged(settingsSnapshot);
 
         customTitleRetreiver = new CustomTitleRetreiver(
-            pluginContext.WindowEnumerator,
-            pluginContext.BrowserUrlRetriever,
+            settingsSnapshot.DataDirectory,
+            pluginContext.Plugin.Directory,
             jumpListRecentFileRetriever);
 
         serviceRegistry.RegisterInstance<IDocumentRetreiver>(customTitleRetreiver);
 
         MoveConfigurationFile(
             Path.Combine(settingsSnapshot.DataDirectory, LegacyConfigurationFileName),
-            customTitleRetreiver.ConfigurationFilePath);
+            customTitleRetreiver.GetCommonRulesFilePath());
 
-        CreateDefaultConfigurationFile(customTitleRetreiver.ConfigurationFilePath);
+        CreateDefaultConfigurationFile(customTitleRetreiver.GetCommonRulesFilePath());
 
         subscriptionToAppSettings = appSettings.SafeSubscribe(this.OnSettingsChanged);
     }

@@ -23,6 +23,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         // Events location
         public string Location { get; set; }
 
+        // Link to the event in Google Calendar
+        public string HtmlLink { get; set; }
+
         // Is this event an all-day event?
         public bool IsAllDay { get; set; }
 
@@ -34,10 +37,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Summary = googleEvent.Summary,
                 Description = googleEvent.Description,
                 Location = googleEvent.Location,
+                HtmlLink = googleEvent.HtmlLink,
                 IsAllDay = googleEvent.Start.Date != null,
 
-                StartTime = (googleEvent.Start.DateTime ?? DateTime.Parse(googleEvent.Start.Date + "T00:00:00Z")).ToLocalTime(),
-                EndTime = (googleEvent.End.DateTime ?? DateTime.Parse(googleEvent.End.Date + "T00:00:00Z")).ToLocalTime(),
+                StartTime = googleEvent.Start.DateTime?.ToLocalTime() ?? DateTime.Parse(googleEvent.Start.Date),
+                EndTime = googleEvent.End.DateTime?.ToLocalTime() ?? DateTime.Parse(googleEvent.End.Date),
             };
         }
     }

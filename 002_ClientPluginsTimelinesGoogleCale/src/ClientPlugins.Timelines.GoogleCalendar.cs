@@ -7,6 +7,7 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Ioc;
 using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
@@ -40,12 +41,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 sourceType.DocumentationUrl = WebTopics.HelpAddGoogleTimeline;
                 sourceType.DocumentationIconKey = "Manic";
                 sourceType.DocumentationName = () => translator.Translate("IDS_HELP");
-                serviceRegistry.RegisterInstance(googleCalendarService = new GoogleCalendarService(pluginContext));
+                serviceRegistry.RegisterInstance(googleCalendarService = new GoogleCalendarService(Path.Combine(serviceLocator.GetInstance<GlobalAppSettings>().DataDirectory, "GoogleCalendar")));
                 serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
                 googleCalendarDayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>(new ConstructorParameter[0]);
-                var timelineType = new TimelineType(pluginContext, TimelineTypeName, () => translator.Translate("MT.Timelines.GoogleCalendar.Timeline.Name"));
+                var timelineType = new TimelineType(pluginContext.Plugin, TimelineTypeName, () => translator.Translate("MT.Timelines.GoogleCalendar.Timeline.Name"));
                 timelineTypeRegistry.RegisterTimelineType(timelineType);
-                timelineTypeRegistry.RegisterTimelineFactory<GoogleCalendarTimeline>(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, TimelineTypeName, t => t.EditLink));
+                timelineTypeRegistry.RegisterTimelineFactory<GoogleCalendarTimeline>(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, TimelineTypeName, TimelineTypeName, t => t.EditLink));
 
                 timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName, () => new SingleGroupActivity());
                 sourceTypeRegistry.RegisterTimelineViewLoader(TimelineTypeName, googleCalendarDayViewLoader);

@@ -1,15 +1,15 @@
 using System.Linq;
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
-    public partial class GoogleCalendarActivityFetcher : Oblatix.ManicTime.Client.Plugins.IActivityFetcher
+    public partial class GoogleCalendarActivityFetcher : Finkit.ManicTime.Client.Plugins.IActivityFetcher
     {
-        private readonly Oblatix.ManicTime.Plugins.ITimelineEntityFactory _timelineEntityFactory;
+        private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory _timelineEntityFactory;
         private readonly GoogleCalendarImporter _googleCalendarImporter;
-        private readonly Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings _globalAppSettings;
+        private readonly Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings _globalAppSettings;
 
-        public GoogleCalendarActivityFetcher(Oblatix.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
+        public GoogleCalendarActivityFetcher(Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
                                              GoogleCalendarImporter googleCalendarImporter,
-                                             Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings)
+                                             Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings)
 
         {
             _timelineEntityFactory = timelineEntityFactory;
@@ -17,7 +17,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             _globalAppSettings = globalAppSettings;
         }
 
-        public System.Collections.Generic.IEnumerable<Oblatix.ManicTime.Plugins.Activities.Activity> Enumerate(Oblatix.ManicTime.Plugins.Timelines.Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
+        public System.Collections.Generic.IEnumerable<Finkit.ManicTime.Plugins.Activities.Activity> Enumerate(Finkit.ManicTime.Plugins.Timelines.Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
         {
             var googleCalendarTimeline = (GoogleCalendarTimeline?)timeline;
             var utcOffset = _globalAppSettings.GetTimeZoneInfo(null, true).BaseUtcOffset;
@@ -28,10 +28,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 var endDateOffset = millisecondsIntToDateTimeOffset(day + 1, utcOffset);
 
                 var activities =
-                    _googleCalendarImporter.ImportEvents(GoogleCalendarTimeline.GetGoogleCalendarTimelineKey(googleCalendarTimeline),
-                        () => _timelineEntityFactory.Create<Oblatix.ManicTime.Plugins.Groups.Group>(timeline),
-                        () => _timelineEntityFactory.Create<Oblatix.ManicTime.Plugins.Activities.Activity>(timeline),
-                        googleCalendarTimeline.GoogleCalendar, startDateOffset, endDateOffset)
+                    _googleCalendarImporter.GetEvents(googleCalendarTimeline.UserKey,
+                        () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline),
+                        () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(timeline),
+                        googleCalendarTimeline.CalendarsToShow, startDateOffset, endDateOffset)
                     .OrderByDescending(a => a.StartDateTime);
 
                 foreach (var activity in activities)

@@ -35,10 +35,10 @@ public class GoogleCalendarDayViewLoader : IDayViewLoader
                                 t => t,
                                 t => new DayViewLoadResult(
                                     ne.GetEvents(
-                                        CalendarIdReader.xc((GoogleCalendarTimeline)t),
+                                        ((GoogleCalendarTimeline)t).UserKey,
                                         () => nd.Create<Group>(timeline),
                                         () => nd.Create<Activity>(timeline),
-                                        TimelineSourceReader.xe((GoogleCalendarTimeline)t),
+                                        ((GoogleCalendarTimeline)t).CalendarsToShow,
                                         fromLocalTime,
                                         toLocalTime),
                                     new Finkit.ManicTime.Plugins.Folders.Folder[0],

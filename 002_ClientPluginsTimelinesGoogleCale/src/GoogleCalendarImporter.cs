@@ -33,12 +33,12 @@ public class GoogleCalendarImporter
                 group.Key = calendarGroup.Id;
                 group.GroupKey = group.Key;
                 group.Color = calendarGroup.Color;
-                group.DisplayName = calendarGroup.Name;
-                TimeSpan offset = TimeSpanConverter.xa(OffsetBuilder.wy(oa, null, false));
+                group.DisplayName = calendarGroup.Title;
+                TimeSpan offset = oa.GetStubHelper(null, false).Value;
 
-                return calendarGroup.Events
+                return calendarGroup.CalendarEvents
                     .Where(calendarEvent => !calendarEvent.IsAllDay
-                        || (calendarEvent.Start.Date <= from - offset && calendarEvent.End.Date >= to - offset))
+                        || (calendarEvent.StartTime.Date <= from - offset && calendarEvent.EndTime.Date >= to - offset))
                     .Select(calendarEvent =>
                     {
                         Activity activity = createActivity();
@@ -57,8 +57,8 @@ public class GoogleCalendarImporter
                         }
                         else
                         {
-                            activity.StartLocalTime = from > calendarEvent.Start ? from : calendarEvent.Start;
-                            activity.EndLocalTime = to < calendarEvent.End ? to : calendarEvent.End;
+                            activity.StartLocalTime = from > calendarEvent.StartTime ? from : calendarEvent.StartTime;
+                            activity.EndLocalTime = to < calendarEvent.EndTime ? to : calendarEvent.EndTime;
                         }
                         return activity;
                     });

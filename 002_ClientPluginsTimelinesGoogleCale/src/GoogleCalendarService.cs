@@ -27,6 +27,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             set => calendarColors = value;
         }
 
+        // The API's base address: GOOGLE_CALENDAR_API_BASE, or the real one when unset
+        private static string ApiBaseUri => Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_API_BASE");
+
         public GoogleCalendarService(string keyPath)
         {
             clientId = "XXX-YYY-ZZZ.apps.googleusercontent.com";
@@ -37,7 +40,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public async Task GetColors(string timelineKey)
         {
             var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
-            var service = new CalendarService(new BaseClientService.Initializer() { HttpClientInitializer = credential, ApplicationName = "ManicTime AddOn" });
+            var service = new CalendarService(new BaseClientService.Initializer() { HttpClientInitializer = credential, ApplicationName = "ManicTime AddOn", BaseUri = ApiBaseUri });
             var colors = await service.Colors.Get().ExecuteAsync();
 
             CalendarColors = colors.Calendar;
@@ -76,7 +79,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,
-                ApplicationName = "Oblatix"
+                ApplicationName = "Oblatix",
+                BaseUri = ApiBaseUri
             });
 
             var calendarList = await service.CalendarList.List().ExecuteAsync();
@@ -91,12 +95,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
                 var calendar = new CalendarGroup
                 {
-                    id = item.Id,
-                    summary = item.Summary,
-                    backgroundColor = CalendarColors[item.ColorId].Background
+                    Id = item.Id,
+                    Title = item.Summary,
+                    Color = ColorTranslator.FromHtml(CalendarColors[item.ColorId].Background).ToArgb()
                 };
 
-                calendar.Items = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray();
+                calendar.CalendarEvents = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray();
 
                 listOfCalenders.Add(calendar);
             }
@@ -116,8 +120,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
         {
+            if (CalendarColors == null)
+            {
+                await GetColors(timelineKey);
+            }
+
             var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
-            var service = new CalendarService(new BaseClientService.Initializer() { HttpClientInitializer = credential, ApplicationName = "ManicTime AddOn" });
+            var service = new CalendarService(new BaseClientService.Initializer() { HttpClientInitializer = credential, ApplicationName = "ManicTime AddOn", BaseUri = ApiBaseUri });
             var calendarList = await service.CalendarList.List().ExecuteAsync();
 
             var returnList = calendarList.Items.Select(a => GetCalendarListItemFromCalendarListEntry(a)).ToArray();

@@ -1,12 +1,7 @@
 using System;
 using System.Windows.Controls;
-using Finkit.ManicTime.Client.AppPlugins;
 using Finkit.ManicTime.Common;
-using Finkit.ManicTime.GroupColors;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Plugins.Timelines.EventLoaders;
-using Finkit.ManicTime.Shared.Exceptions;
-using Finkit.ManicTime.Shared.Plugins.Groups;
 using Google;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3;
@@ -25,6 +20,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             get => GetPropertyValueOrDefault<int>("GroupColor");
             set => SetPropertyValueIfChanged("GroupColor", value);
+        }
+
+        // The key of the user's stored Google token
+        public string UserKey
+        {
+            get => GetPropertyValueOrDefault<string>("UserKey");
+            set => SetPropertyValueIfChanged("UserKey", value);
         }
 
         public string[] CalendarsToShow

@@ -89,6 +89,19 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             }
         }
 
+        public bool CanAuthorize
+        {
+            get => canAuthorize;
+            set
+            {
+                if (canAuthorize == value)
+                    return;
+
+                canAuthorize = value;
+                OnPropertyChanged(nameof(CanAuthorize));
+            }
+        }
+
         public bool ConnectionSuccessful => (State.Timeline != null || credential != null) && Error == null;
 
         private readonly string userKey = Guid.NewGuid().ToString();
@@ -98,6 +111,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         private Exception error;
         private GoogleCalendarListItem[] calendarList;
         private bool calendarListVisible;
+        private bool canAuthorize = true;
         private UserCredential credential;
 
         public AddGoogleCalendarTimelineViewModel(ITimelineFactory timelineFactory, GoogleCalendarService googleCalendarService)
@@ -167,7 +181,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> ValidateCredentials(CancellationToken cancellationToken)
         {
-            credential = await googleCalendarService.AuthenticateAsync(userKey, cancellationToken);
+            credential = await googleCalendarService.GetCredentialsAsync(userKey, cancellationToken);
             return credential != null;
         }
 
@@ -201,7 +215,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 : NameTextBoxText;
             timeline.UpdateInterval = TimeSpan.FromMinutes(DataTables.GetDouble(0));
 
-            var selectedCalendars = CalendarList.Where(item => item.Selected).ToArray();
+            var selectedCalendars = CalendarList.Where(item => item.IsSelected).ToArray();
             if (!selectedCalendars.Any())
             {
                 Error = new Exception(StringTable.GetString(13549));
@@ -209,7 +223,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 return false;
             }
 
-            timeline.CalendarIds = selectedCalendars.Select(item => item.Id).ToArray();
+            timeline.CalendarsToShow = selectedCalendars.Select(item => item.Value).ToArray();
 
             if (State.Timeline == null)
                 State.NewTimelines.Add(timeline);
@@ -224,17 +238,17 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             var timeline = (GoogleCalendarTimeline)State.Timeline;
             if (timeline == null)
             {
-                CalendarList = await googleCalendarService.GetCalendarListItems(userKey);
+                CalendarList = await googleCalendarService.GetCalendarList(userKey);
             }
             else
             {
-                CalendarList = await googleCalendarService.GetCalendarListItems(timeline.UserKey);
+                CalendarList = await googleCalendarService.GetCalendarList(timeline.UserKey);
 
-                if (timeline.CalendarIds != null)
+                if (timeline.CalendarsToShow != null)
                     CalendarList.Each(item =>
                     {
-                        if (timeline.CalendarIds.Contains(item.Id))
-                            item.Selected = true;
+                        if (timeline.CalendarsToShow.Contains(item.Value))
+                            item.IsSelected = true;
                     });
             }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Finkit.ManicTime.Client.AppSettings;
-using Finkit.ManicTime.Client.Logging;
+using System.Linq;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
@@ -37,53 +36,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Group> groupFactory = () => _timelineEntityFactory.Create<Group>(timeline);
             Func<Activity> activityFactory = () => _timelineEntityFactory.Create<Activity>(timeline);
 
-            var calendars = _office365CalenderService.GetCalendarIds(null);
+            var timeZone = _globalAppSettings.GetTimeZoneInfo(null, true);
 
-            foreach (var calendar in calendars)
+            for (var day = endDate; day >= startDate; day--)
             {
-                var activities = _office365CalenderService.LoadActivities(calendar);
+                var activities = ExchangeCalendarImporter.GetEvents((ExchangeCalendarTimeline)timeline, groupFactory, activityFactory,
+                    day.ToDateTimeOffset(timeZone).DateTime, (day + 1).ToDateTimeOffset(timeZone).DateTime, _office365CalenderService,
+                    _ipe.DecryptPassword, _globalAppSettings.GetStubHelper(null, false).Value);
 
-                if (activities == null) continue;
-
-                foreach (var unfilteredActivity in activities)
-                {
-                    var group = groupFactory();
-                    var activity = activityFactory();
-
-                    activity.StartDateTimeUtcOriginal = unfilteredActivity.StartDate.ToUniversalTime().DateTime;
-                    activity.EndDateTimeUtcOriginal = unfilteredActivity.EndDate.ToUniversalTime().DateTime;
-                    activity.LocalLabel = $"{unfilteredActivity.LocalLabel} [{unfilteredActivity.Subject}]";
-
-                    if (!_office365CalenderService.UserHasSharedCalendars())
-                    {
-                        group.Name = _office365CalenderService.GetDisplayName();
-                    }
-                    else
-                    {
-                        group.Name = unfilteredActivity.Location;
-                    }
-
-                    group.LocalLabel = unfilteredActivity.Location;
-
-                    activity.Group = group;
-                    activity.Application = unfilteredActivity.Application;
-                    activity.ApplicationRealName = unfilteredActivity.Application;
-                    activity.CanHaveSubactivities = false;
-                    activity.Folder = null;
-                    activity.OldData = string.Empty;
-                    activity.Parent = null;
-                    activity.Path = unfilteredActivity.Location;
-                    activity.PathOrWebLocation = unfilteredActivity.Location;
-                    activity.SubactivityLevel = 0;
-                    activity.Tag = null;
-                    activity.Title = unfilteredActivity.Subject;
-                    activity.UniqueKey = unfilteredActivity.UniqueId;
-                    activity.UserLocation = unfilteredActivity.Location;
-                    activity.GroupUniqueKey = new Guid(calendar);
-                    activity.Url = unfilteredActivity.WebUrl;
-
+                foreach (var activity in activities.OrderByDescending(a => a.StartDateTime))
                     yield return activity;
-                }
             }
         }
     }

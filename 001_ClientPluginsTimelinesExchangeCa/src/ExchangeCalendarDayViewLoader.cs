@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Finkit.ManicTime.Client;
-using Finkit.ManicTime.Client.AppSettings;
-using Finkit.ManicTime.Client.Logging;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
@@ -48,69 +46,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     Func<Group> groupFactory = () => _timelineEntityFactory.Create<Group>(tempTimeline);
                     Func<Activity> activityFactory = () => _timelineEntityFactory.Create<Activity>(tempTimeline);
 
-                    var calendars = _office365CalenderService.GetCalendarIds(null);
-
-                    var activities = new List<Activity>();
-
-                    foreach (var calendar in calendars)
+                    try
                     {
-                        var activitiesFromCalendar = _office365CalenderService.LoadActivities(calendar);
+                        var tt = ExchangeCalendarImporter.GetEvents((ExchangeCalendarTimeline)tempTimeline, groupFactory, activityFactory,
+                            fromLocalTime, toLocalTime, _office365CalenderService, _ipe.DecryptPassword,
+                            _globalAppSettings.GetStubHelper(null, false).Value);
 
-                        if (activitiesFromCalendar == null) continue;
+                        var results = new Dictionary<Timeline, DayViewLoadResult>();
 
-                        foreach (var unfilteredActivity in activitiesFromCalendar)
-                        {
-                            if (unfilteredActivity.StartDate.DateTime >= fromLocalTime &&
-                                unfilteredActivity.EndDate.DateTime <= toLocalTime)
-                            {
-                                var group = groupFactory();
-                                var activity = activityFactory();
+                        results[tempTimeline] = new DayViewLoadResult(tt, new Folder[0], null);
 
-                                activity.StartDateTimeUtcOriginal = unfilteredActivity.StartDate.ToUniversalTime().DateTime;
-                                activity.EndDateTimeUtcOriginal = unfilteredActivity.EndDate.ToUniversalTime().DateTime;
-                                activity.LocalLabel = $"{unfilteredActivity.LocalLabel} [{unfilteredActivity.Subject}]";
-
-                                if (!_office365CalenderService.UserHasSharedCalendars())
-                                {
-                                    group.Name = _office365CalenderService.GetDisplayName() +
-                                                 _office365CalenderService.GetUserIdentifier();
-                                }
-                                else
-                                {
-                                    group.Name = unfilteredActivity.Location;
-                                }
-
-                                group.LocalLabel = unfilteredActivity.Location;
-
-                                activity.Group = group;
-                                activity.Application = unfilteredActivity.Application;
-                                activity.ApplicationRealName = unfilteredActivity.Application;
-                                activity.CanHaveSubactivities = false;
-                                activity.Folder = null;
-                                activity.OldData = string.Empty;
-                                activity.Parent = null;
-                                activity.Path = unfilteredActivity.Location;
-                                activity.PathOrWebLocation = unfilteredActivity.Location;
-                                activity.SubactivityLevel = 0;
-                                activity.Tag = null;
-                                activity.Title = unfilteredActivity.Subject;
-                                activity.UniqueKey = unfilteredActivity.UniqueId;
-                                activity.UserLocation = unfilteredActivity.Location;
-                                activity.GroupUniqueKey = new Guid(calendar);
-                                activity.Url = unfilteredActivity.WebUrl;
-
-                                activities.Add(activity);
-                            }
-                        }
+                        onLoadComplete(results, null);
                     }
-
-                    var tt = activities.ToArray();
-
-                    var results = new Dictionary<Timeline, DayViewLoadResult>();
-
-                    results[tempTimeline] = new DayViewLoadResult(tt, new Folder[0], null);
-
-                    onLoadComplete(results, null);
+                    catch (Exception ex)
+                    {
+                        onLoadComplete(new[] { tempTimeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), ex);
+                    }
                 }
             });
         }

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using System.Windows.Media;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
-using Exchange365WS;
+using ClientPlugins.Timelines.ExchangeCalendar.Exchange365WS;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -19,7 +18,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             if (timeline.Properties.TryGetValue(Constants.IdPassword, out var password) &&
                 timeline.Properties.TryGetValue(Constants.IdUsername, out var username))
             {
-                var calendarItems = ExchangeCalendarService.GetAppointments(
+                var calendarItems = ExchangeCalendarService.GetCalendarItems(
                     (string)username,
                     decryptPassword((string)password),
                     from,
@@ -45,7 +44,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var timelineGroup = getNewGroup();
             timelineGroup.DisplayName = Constants.Language.Exchange;
             timelineGroup.Key = Constants.Language.Exchange;
-            timelineGroup.Color = Color.FromRgb(Constants.GroupColorRed, Constants.GroupColorGreen, Constants.GroupColorBlue);
+            timelineGroup.Color = ColorHelper.FromRgb(Constants.GroupColorRed, Constants.GroupColorGreen, Constants.GroupColorBlue);
             timelineGroup.TextColor = timelineGroup.GetTextColor();
 
             for (var index = 0; index < items.Length; index++)
@@ -84,7 +83,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var timelineGroup = getNewGroup();
             timelineGroup.DisplayName = Constants.Language.Exchange;
             timelineGroup.Key = Constants.Language.Exchange;
-            timelineGroup.Color = Color.FromRgb(Constants.GroupColorRed, Constants.GroupColorGreen, Constants.GroupColorBlue);
+            timelineGroup.Color = ColorHelper.FromRgb(Constants.GroupColorRed, Constants.GroupColorGreen, Constants.GroupColorBlue);
             timelineGroup.TextColor = timelineGroup.GetTextColor();
 
             for (var index = 0; index < items.Length; index++)

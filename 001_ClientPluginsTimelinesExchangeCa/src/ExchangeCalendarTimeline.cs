@@ -41,6 +41,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             set { Properties[Constants.IdExchangeCalendarId] = value; }
         }
 
+        public string Office365Account
+        {
+            get { return GetPropertyValueOrDefault<string>(Constants.IdAccount); }
+            set { Properties[Constants.IdAccount] = value; }
+        }
+
         public ExchangeCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
         {
         }

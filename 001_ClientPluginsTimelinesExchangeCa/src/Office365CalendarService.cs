@@ -29,6 +29,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
       this.timelinesMessageClient = timelinesMessageClient;
     }
 
+    /// <summary>The calendar items of the range, read with the credentials the timeline keeps (loaded into the shared ones).</summary>
+    public static Office365CalendarItem[] GetEvents(
+      Office365CalendarService service,
+      DateTime from,
+      DateTime to,
+      ExchangeCalendarTimeline timeline)
+    {
+      service.globCredentials.SetGlobalCredentialsFromTimelineOptions(timeline);
+      return service.GetCalendarItems(from, to, timeline).GetAwaiter().GetResult();
+    }
+
     public async Task<Office365CalendarItem[]> GetCalendarItems(
       DateTime from,
       DateTime to,
@@ -55,15 +66,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     private async Task Refresh(ExchangeCalendarTimeline timeline)
     {
       TimeSpan margin = TimeSpan.FromMinutes(ArrayResources.GetDouble(0));
-      if (this.globCredentials.ExpiresUtc < DateTime.UtcNow.Add(margin))
+      if (this.globCredentials.ValidUntilUtc < DateTime.UtcNow.Add(margin))
       {
-        if (this.globCredentials.LastRefreshToken == null)
+        if (this.globCredentials.SerializedTokenCache == null)
         {
-          await this.authentication.Authenticate().ConfigureAwait(false);
+          await this.authentication.AuthenticateAsync().ConfigureAwait(false);
         }
         else
         {
-          await this.authentication.Refresh(false).ConfigureAwait(false);
+          await this.authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
         }
         if (timeline != null)
           this.SaveCredentialsToTimeline(timeline);
@@ -72,10 +83,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
     private void SaveCredentialsToTimeline(ExchangeCalendarTimeline timeline)
     {
-      timeline.Office365AccessToken = this.globCredentials.AccessToken;
-      timeline.Office365ExpiresUtc = this.globCredentials.ExpiresUtc.ToString();
-      timeline.Office365TokenCache = this.globCredentials.LastRefreshToken.Select(b => (int) b).ToArray();
-      timeline.Office365Account = this.globCredentials.Account;
+      timeline.AccessToken = this.globCredentials.AccessToken;
+      timeline.ValidUntilUtc = this.globCredentials.ValidUntilUtc.ToString();
+      timeline.SerializedTokenCache = this.globCredentials.SerializedTokenCache.Select(b => (int) b).ToArray();
+      timeline.Office365Account = this.globCredentials.Email;
       Timeline updatedTimeline = this.timelinesMessageClient.UpdateTimeline(timeline, CancellationToken.None).Result;
       timeline.Version = updatedTimeline.Version;
     }

@@ -196,11 +196,15 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
         throw new InvalidOperationException($"Nothing is registered for {type.FullName}");
     }
 
-    /// <summary>Builds the type through its widest public constructor: a named parameter, then a given object of
+    /// <summary>Builds the type through its widest public constructor that can be served: a named parameter, then a given object of
     /// the parameter's type, then what is registered, then a new instance of a concrete class.</summary>
     private object Build(Type type, object[] given, ConstructorParameter[] named)
     {
-        var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+        // The widest constructor whose parameters can all be had (else the widest, which then fails on the missing one).
+        bool CanHave(ParameterInfo p) => named.Any(n => n.Name == p.Name) || given.Any(p.ParameterType.IsInstanceOfType) ||
+            services.ContainsKey(p.ParameterType) || p.ParameterType.IsClass && !p.ParameterType.IsAbstract && p.ParameterType != typeof(string);
+        var constructors = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).ToList();
+        var constructor = constructors.FirstOrDefault(c => c.GetParameters().All(CanHave)) ?? constructors[0];
         var arguments = constructor.GetParameters().Select(p =>
             named.FirstOrDefault(n => n.Name == p.Name) is { } parameter ? parameter.Value
             : given.FirstOrDefault(p.ParameterType.IsInstanceOfType) ?? Resolve(p.ParameterType)).ToArray();

@@ -185,7 +185,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
                 if ((ExchangeCalendarTimeline)this.State.Timeline != null)
                 {
-                    this.office365Credentials.Load((ExchangeCalendarTimeline)this.State.Timeline);
+                    this.office365Credentials.SetGlobalCredentialsFromTimelineOptions((ExchangeCalendarTimeline)this.State.Timeline);
                 }
 
                 this.isEditing = true;
@@ -205,7 +205,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             {
                 // Test to see if we can connect to exchange and read calendar items.
                 await this.office365Authentication
-                    .Auth(!this.isEditing)
+                    .RefreshTokenSilentlyAsync(!this.isEditing)
                     .ConfigureAwait(false);
 
                 var exchangeCalendarItems = await this.office365CalenderService.GetCalendarItems(DateTime.Now.AddHours(-5), DateTime.Now);

@@ -65,7 +65,7 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
         foreach (var assembly in assemblies)
         {
             var info = new PluginInfo { Name = assembly.GetName().Name, Directory = Path.GetDirectoryName(assembly.Location) };
-            foreach (var type in assembly.GetExportedTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            foreach (var type in LoadableTypes(assembly).Where(t => t.IsPublic && t.GetCustomAttribute<PluginAttribute>() != null))
             {
                 currentPlugin = type.FullName;
                 try
@@ -78,6 +78,19 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
                 }
                 currentPlugin = "host";
             }
+        }
+    }
+
+    /// <summary>The assembly's types; where WPF is missing (here), those built on WPF types are left out.</summary>
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.Where(t => t != null);
         }
     }
 

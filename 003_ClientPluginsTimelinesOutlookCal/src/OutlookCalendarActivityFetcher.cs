@@ -28,14 +28,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
                 OutlookCalendarTimeline timeline1 = (OutlookCalendarTimeline)timeline;
 
-                IEnumerable<Activity> activities = OutlookCalendarData.GetCalendarActivities(
-                    timeline1.Calendars(),
-                    timeline1.ReportSubject(),
+                IEnumerable<Activity> activities = OutlookCalendarImporter.GetEvents(
+                    timeline1.OutlookCalendars,
+                    timeline1.UseCategories,
                     () => m_timelineEntityFactory.Create<Group>(timeline1),
                     () => m_timelineEntityFactory.Create<Activity>(timeline1),
-                    date.ToDateTimeOffset(timeZone),
-                    (date + 1).ToDateTimeOffset(timeZone),
-                    timeZone
+                    date.ToDateTimeOffset(timeZone).DateTime,
+                    (date + 1).ToDateTimeOffset(timeZone).DateTime,
+                    m_GlobalAppSettings.GetStubHelper(null, false).Value
                 );
 
                 var activities1 = activities.OrderByDescending(a => a.StartDateTime);

@@ -39,15 +39,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                                 onLoadComplete(new[] { timeline }.ToDictionary(a => a, a =>
                                 {
-                                    var timeZone = AppSettingsSingleton.LocationAwareTimeZoneInfo(m_GlobalAppSettings);
-                                    return new DayViewLoadResult(OutlookCalendarData.GetCalendarActivities(
-                                        _timeline.Calendars(),
-                                        _timeline.ReportSubject(),
+                                    var dayStartShift = m_GlobalAppSettings.GetStubHelper(null, false).Value;
+                                    return new DayViewLoadResult(OutlookCalendarImporter.GetEvents(
+                                        _timeline.OutlookCalendars,
+                                        _timeline.UseCategories,
                                         () => m_timelineEntityFactory.Create<Group>(_timeline),
                                         () => m_timelineEntityFactory.Create<Activity>(_timeline),
                                         fromLocalTime,
                                         toLocalTime,
-                                        timeZone), new Folder[0], null);
+                                        dayStartShift), new Folder[0], null);
                                 }), null);
                             }
                             catch (Exception ex)

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
-using Activity = Oblatix.ManicTime.Plugins.Activities.Activity;
-using Group = Oblatix.ManicTime.Plugins.Groups.Group;
+using Activity = Finkit.ManicTime.Plugins.Activities.Activity;
+using Group = Finkit.ManicTime.Plugins.Groups.Group;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;
 
@@ -71,7 +71,7 @@ public static class OutlookCalendarImporter
             foreach (var outlookCalendar in outlookCalendars)
             {
                 dynamic folder;
-                if (outlookCalendar.ExternalId == null)
+                if (outlookCalendar.OutlookCalendarId == null)
                 {
                     folder = nameSpace.GetType().InvokeMember("GetDefaultFolder",
                         System.Reflection.BindingFlags.InvokeMethod, null, nameSpace,
@@ -81,7 +81,7 @@ public static class OutlookCalendarImporter
                 {
                     folder = session.GetType().InvokeMember("GetFolderFromID",
                         System.Reflection.BindingFlags.InvokeMethod, null, session,
-                        new object[] { outlookCalendar.ExternalId });
+                        new object[] { outlookCalendar.OutlookCalendarId });
                 } // end if;
 
                 dynamic items = folder.GetType()
@@ -91,7 +91,7 @@ public static class OutlookCalendarImporter
                 calendarGroup.Color = outlookCalendar.Color;
                 calendarGroup.Name = outlookCalendar.Name;
                 calendarGroup.ExternalGroupId = calendarGroup.Name;
-                calendarGroup.ExternalId = outlookCalendar.ExternalId;
+                calendarGroup.ExternalId = outlookCalendar.OutlookCalendarId;
                 listGroup.SetDefaultGroup(calendarGroup);
 
                 items.GetType().InvokeMember("Sort", System.Reflection.BindingFlags.InvokeMethod, null,
@@ -246,7 +246,7 @@ public static class OutlookCalendarImporter
                 if (defaultItemType == 1)
                 {
                     object entryId = InvokeMember(folder, "EntryID", System.Reflection.BindingFlags.GetProperty);
-                    list.Add(new OutlookCalendarFolder { Name = fullName, ExternalId = entryId.ToString() });
+                    list.Add(new OutlookCalendarFolder { Name = fullName, Id = entryId.ToString() });
                 } // end if;
 
                 object subFolders = InvokeMember(folder, "Folders", System.Reflection.BindingFlags.GetProperty);

@@ -1,13 +1,13 @@
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
-using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Ioc;
-using Oblatix.ManicTime.Shared.ObjectBuilding;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;
 
@@ -34,7 +34,7 @@ public class OutlookCalendarLoaderPlugin
         timelineTypeRegistry.RegisterTimelineType(timelineType);
 
         timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName,
-            () => new OutlookCalendarTimeline(timelineType, "Outlook Calendar",
+            () => new OutlookCalendarTimeline(timelineType, TimelineTypeName, "Outlook Calendar",
                 timeline => string.Format("Outlook Calendar ({0})", timeline.ExternalId)));
 
         timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName,

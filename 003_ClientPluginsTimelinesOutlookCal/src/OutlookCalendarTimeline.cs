@@ -6,6 +6,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 {
     public class OutlookCalendarTimeline : Timeline
     {
+        /// <summary>The type the plug-in registers; the wizard creates its timelines with it.</summary>
+        public const string DEFAULT_GUID = OutlookCalendarLoaderPlugin.TimelineTypeName;
+
         public List<OutlookCalendar> OutlookCalendars
         {
             get

@@ -1,5 +1,5 @@
 using System.Drawing;
-using Oblatix.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Groups;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common.Core;
-using Finkit.ManicTime.Common.WindowManagement;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
@@ -136,26 +135,26 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             base.OnViewLoaded(isReloaded);
 
             this.OutlookCalendars =
-                OutlookCalendarUtilities.FindAllOutlookCalendarFolders()
-                .Select(a => new OutlookCalendarModelItem { Folder = a })
+                OutlookCalendarImporter.GetAllCalendarFolders()
+                .Select(a => new OutlookCalendarModelItem { OutlookCalendarFolder = a })
                 .ToList();
 
             if (this.OutlookCalendars.Count() == 1)
             {
-                this.OutlookCalendars[0].IsEnabled = true;
+                this.OutlookCalendars[0].IsChecked = true;
             }
 
             if (this.State.Timeline != null)
             {
                 var selectedCalendars = this.OutlookCalendars.Where(a => this.MyCalendars(a));
-                selectedCalendars.Each(a => a.IsEnabled = true);
+                selectedCalendars.Each(a => a.IsChecked = true);
 
                 this.Title = string.IsNullOrEmpty(this.State.Timeline.Name)
                     ? Resources.UNTITLED_TIMELINE_NAME
                     : this.State.Timeline.Name;
 
                 this.UpdateInterval = this.State.Timeline.MaxProcessingInterval.TotalMinutes.ToString();
-                this.UseCategories = ((OutlookCalendarTimeline)this.State.Timeline).IncludeCategory;
+                this.UseCategories = ((OutlookCalendarTimeline)this.State.Timeline).UseCategories;
             }
 
             this.OnPropertyChanged();
@@ -170,7 +169,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             if (this.State.Timeline != null)
             {
-                OutlookCalendar calendar = ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.SingleOrDefault(_ => _.CalendarName == a);
+                OutlookCalendar calendar = ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.SingleOrDefault(_ => _.Name == a);
                 if (calendar != null)
                 {
                     return calendar.Color;
@@ -185,7 +184,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             try
             {
                 List<OutlookCalendar> outlookCalendar = this.OutlookCalendars
-                    .Where(a => a.IsEnabled)
+                    .Where(a => a.IsChecked)
                     .Select(a => SelectOutlookCalendar(a))
                     .ToList();
 
@@ -217,9 +216,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 timeline.MaxProcessingInterval = TimeSpan.FromMinutes(interval);
 
                 timeline.OutlookCalendars = outlookCalendar;
-                timeline.IncludeCategory = this.UseCategories;
+                timeline.UseCategories = this.UseCategories;
 
-                OutlookCalendarUtilities.ReadCalendarItems(
+                OutlookCalendarImporter.GetEvents(
                     outlookCalendar,
                     this.UseCategories,
                     () => timelineEntityFactory.Create<Group>(timeline),
@@ -250,14 +249,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         private bool MyCalendars(OutlookCalendarModelItem a)
         {
-            return ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.Any(_ => _.CalendarName == a.Folder.Name);
+            return ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.Any(_ => _.Name == a.OutlookCalendarFolder.Name);
         }
 
         private bool EnsureConnection()
         {
             int num;
             if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out num))
-                this.UpdateInterval = Resources.CONNECTION_FAIL_TEXT;
+                this.UpdateInterval = "1";
 
             if (CanMoveToNextPageInternal())
                 return true;
@@ -270,9 +269,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             OutlookCalendar outlookCalendar = new()
             {
-                CalendarFolderId = a.Folder.FolderId,
-                CalendarName = a.Folder.Name,
-                Color = this.GetCalendarColor(a.Folder.Name)
+                OutlookCalendarId = a.OutlookCalendarFolder.Id,
+                Name = a.OutlookCalendarFolder.Name,
+                Color = this.GetCalendarColor(a.OutlookCalendarFolder.Name)
             };
 
             return outlookCalendar;

@@ -21,7 +21,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
         /// <returns>Collection of <see cref="CalendarItemType"/>.</returns>
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
-            var remoteAddress = new Uri("https://mailhost.example/eServices/ExchangeServicePortType");
+            var remoteAddress = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_SERVICE_URL") ?? "https://mailhost.example/eServices/ExchangeServicePortType");
             var binding = new BasicHttpBinding
             {
                 Security =

@@ -25,11 +25,12 @@ public class OutlookCalendarTests
     public void PluginsListsTheTimelineSourceTypeWizardLoaderAndFetcher()
     {
         var output = string.Join("\n", Run("plugins"));
-        Assert.Contains("timeline type: ManicTime/OutlookCalendar", output);
-        Assert.Contains("source type: ManicTime/OutlookCalendar (help: https://help.invalid/timelines/outlook-calendar)", output);
-        Assert.Contains("wizard: ManicTime/OutlookCalendar", output);
-        Assert.Contains("day-view loader: ManicTime/OutlookCalendar: " + typeof(OutlookCalendarDayViewLoader).FullName, output);
-        Assert.Contains("activity fetcher: ManicTime/OutlookCalendar: " + typeof(OutlookCalendarActivityFetcher).FullName, output);
+        const string type = OutlookCalendarLoaderPlugin.TimelineTypeName;
+        Assert.Contains($"timeline type: {type}", output);
+        Assert.Contains($"source type: {type} (help: https://help.invalid/timelines/outlook-calendar)", output);
+        Assert.Contains($"wizard: {type}", output);
+        Assert.Contains($"day-view loader: {type}: " + typeof(OutlookCalendarDayViewLoader).FullName, output);
+        Assert.Contains($"activity fetcher: {type}: " + typeof(OutlookCalendarActivityFetcher).FullName, output);
     }
 
     [Theory]

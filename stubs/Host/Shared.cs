@@ -160,7 +160,7 @@ namespace Finkit.ManicTime.Shared
     /// <summary>A cache whose entries expire a fixed time after they were set.</summary>
     public class LruCache<TKey, TValue>
     {
-        private readonly ConcurrentDictionary<object, (TValue Value, DateTime Expires)> entries = new();
+        private readonly ConcurrentDictionary<Box, (TValue Value, DateTime Expires)> entries = new();
         private readonly TimeSpan expiry;
 
         public LruCache(IEqualityComparer<TKey> comparer, TimeSpan expiry) => this.expiry = expiry;

@@ -16,29 +16,19 @@ namespace Plugins.Common
     /// <summary>One step down a window's control tree: the first child of this control type.</summary>
     public class AutomationNodeRule
     {
-        public AutomationNodeRule(ControlType controlType) => ControlType = controlType;
-
-        public ControlType ControlType { get; }
+        public AutomationNodeRule(ControlType controlType)
+        {
+        }
     }
 
-    /// <summary>Follows the rules from a window down to the control that holds the address, and reads it.</summary>
+    /// <summary>Would follow the rules from a window down to the control that holds the address; here it finds none.</summary>
     public class AutomationPath
     {
-        private readonly AutomationNodeRule[] rules;
-        private readonly ILogger logger;
-
         public AutomationPath(AutomationNodeRule[] rules, ILogger logger)
         {
-            this.rules = rules;
-            this.logger = logger;
         }
 
-        public Uri GetUrl(IntPtr windowHandle)
-        {
-            logger.LogDebug("No UI Automation here: {Path} not followed for window {Handle}",
-                string.Join("/", rules.Select(r => r.ControlType)), windowHandle);
-            return null;
-        }
+        public Uri GetUrl(IntPtr windowHandle) => null;
     }
 
     public class AutomationUrlRetreiverHelper

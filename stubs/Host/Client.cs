@@ -121,8 +121,6 @@ namespace Finkit.ManicTime.Client.Main.Views
 
     public enum MessageButtons
     {
-        None,
-        OK,
         Cancel
     }
 
@@ -191,8 +189,6 @@ namespace Finkit.ManicTime.Client.Views
         public abstract Task<bool> CanMoveToNextPage();
 
         public abstract WizardModel<TState> GetNextPage();
-
-        public void Cancel() => OnCancel();
 
         protected virtual void OnCancel()
         {

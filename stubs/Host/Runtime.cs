@@ -51,10 +51,8 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
 
     public List<object> Plugins { get; } = new();
 
-    public Dictionary<string, TimelineType> TimelineTypes { get; } = new();
     public Dictionary<string, Func<Timeline>> TimelineFactories { get; } = new();
     public Dictionary<string, Func<Activity>> EntityFactories { get; } = new();
-    public Dictionary<string, SourceType> SourceTypes { get; } = new();
     public Dictionary<string, Func<WizardModel<TimelineEditorWizardState>>> Wizards { get; } = new();
     public Dictionary<string, IDayViewLoader> DayViewLoaders { get; } = new();
     public Dictionary<string, IActivityFetcher> ActivityFetchers { get; } = new();
@@ -64,13 +62,13 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
     {
         foreach (var assembly in assemblies)
         {
-            var info = new PluginInfo { Name = assembly.GetName().Name, Directory = Path.GetDirectoryName(assembly.Location) };
+            var info = new PluginInfo { Directory = Path.GetDirectoryName(assembly.Location) };
             foreach (var type in LoadableTypes(assembly).Where(t => t.IsPublic && t.GetCustomAttribute<PluginAttribute>() != null))
             {
                 currentPlugin = type.FullName;
                 try
                 {
-                    Plugins.Add(Build(type, new object[] { new PluginContext(info) }, Array.Empty<ConstructorParameter>()));
+                    Plugins.Add(Build(type, new object[] { new PluginContext(info) }));
                 }
                 catch (Exception ex)
                 {
@@ -105,28 +103,22 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
 
     public void RegisterInstance<T>()
     {
-        var single = new Lazy<object>(() => Build(typeof(T), Array.Empty<object>(), Array.Empty<ConstructorParameter>()));
+        var single = new Lazy<object>(() => Build(typeof(T), Array.Empty<object>()));
         Add(typeof(T), () => single.Value);
         Record(typeof(T).Name, typeof(T).FullName);
     }
 
     public T GetInstance<T>() => (T)Resolve(typeof(T));
 
-    public T Build<T>(params ConstructorParameter[] parameters) => (T)Build(typeof(T), Array.Empty<object>(), parameters);
+    public T Build<T>(params ConstructorParameter[] parameters) => (T)Build(typeof(T), Array.Empty<object>());
 
-    public void RegisterTimelineType(TimelineType timelineType)
-    {
-        TimelineTypes[timelineType.TypeName] = timelineType;
-        Record("timeline type", timelineType.TypeName);
-    }
+    public void RegisterTimelineType(TimelineType timelineType) => Record("timeline type", timelineType.TypeName);
 
-    public void RegisterTimelineFactory(string typeName, Func<Timeline> factory)
+    public void RegisterTimelineFactory<T>(string typeName, Func<T> factory) where T : Timeline
     {
         TimelineFactories[typeName] = factory;
         Record("timeline factory", typeName);
     }
-
-    public void RegisterTimelineFactory<T>(string typeName, Func<T> factory) where T : Timeline => RegisterTimelineFactory(typeName, () => (Timeline)factory());
 
     public void RegisterTimelineEntityFactory(string typeName, Func<Activity> factory)
     {
@@ -134,11 +126,7 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
         Record("entity factory", typeName);
     }
 
-    public void RegisterSourceType(SourceType sourceType)
-    {
-        SourceTypes[sourceType.Name] = sourceType;
-        Record("source type", $"{sourceType.Name} (help: {sourceType.DocumentationUrl})");
-    }
+    public void RegisterSourceType(SourceType sourceType) => Record("source type", $"{sourceType.Name} (help: {sourceType.DocumentationUrl})");
 
     public void RegisterSourceType(string typeName, Func<WizardModel<TimelineEditorWizardState>> wizard) => RegisterWizard(typeName, wizard);
 
@@ -175,14 +163,8 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
             ? factory()
             : throw new InvalidOperationException($"No timeline type {typeName} is registered");
 
-    public T Create<T>(Timeline timeline) where T : class
-    {
-        if (typeof(T).IsAssignableFrom(typeof(Group)))
-            return (T)(object)new Group();
-        return EntityFactories.TryGetValue(timeline.Type?.TypeName ?? timeline.TimelineType, out var factory)
-            ? (T)(object)factory()
-            : (T)(object)new Activity();
-    }
+    public T Create<T>(Timeline timeline) where T : class =>
+        typeof(T) == typeof(Group) ? (T)(object)new Group() : (T)(object)EntityFactories[timeline.Type.TypeName]();
 
     /// <summary>The stand-in has no translations: a key stands for its text.</summary>
     public string Translate(string key) => key;
@@ -205,22 +187,20 @@ public sealed class PluginHost : IServiceRegistry, IServiceLocator, IObjectBuild
         if (services.TryGetValue(type, out var list))
             return list[0]();
         if (type.IsClass && !type.IsAbstract && type != typeof(string))
-            return Build(type, Array.Empty<object>(), Array.Empty<ConstructorParameter>());
+            return Build(type, Array.Empty<object>());
         throw new InvalidOperationException($"Nothing is registered for {type.FullName}");
     }
 
-    /// <summary>Builds the type through its widest public constructor that can be served: a named parameter, then a given object of
-    /// the parameter's type, then what is registered, then a new instance of a concrete class.</summary>
-    private object Build(Type type, object[] given, ConstructorParameter[] named)
+    /// <summary>Builds the type through its widest public constructor that can be served: a given object of the parameter's type,
+    /// then what is registered, then a new instance of a concrete class.</summary>
+    private object Build(Type type, object[] given)
     {
         // The widest constructor whose parameters can all be had (else the widest, which then fails on the missing one).
-        bool CanHave(ParameterInfo p) => named.Any(n => n.Name == p.Name) || given.Any(p.ParameterType.IsInstanceOfType) ||
+        bool CanHave(ParameterInfo p) => given.Any(p.ParameterType.IsInstanceOfType) ||
             services.ContainsKey(p.ParameterType) || p.ParameterType.IsClass && !p.ParameterType.IsAbstract && p.ParameterType != typeof(string);
         var constructors = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).ToList();
         var constructor = constructors.FirstOrDefault(c => c.GetParameters().All(CanHave)) ?? constructors[0];
-        var arguments = constructor.GetParameters().Select(p =>
-            named.FirstOrDefault(n => n.Name == p.Name) is { } parameter ? parameter.Value
-            : given.FirstOrDefault(p.ParameterType.IsInstanceOfType) ?? Resolve(p.ParameterType)).ToArray();
+        var arguments = constructor.GetParameters().Select(p => given.FirstOrDefault(p.ParameterType.IsInstanceOfType) ?? Resolve(p.ParameterType)).ToArray();
         return constructor.Invoke(arguments);
     }
 }

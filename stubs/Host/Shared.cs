@@ -21,8 +21,6 @@ namespace Finkit.ManicTime.Shared.Plugins
 
     public class PluginInfo
     {
-        public string Name { get; set; }
-
         /// <summary>The folder the plug-in is loaded from.</summary>
         public string Directory { get; set; }
     }
@@ -50,18 +48,9 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
         T Build<T>(params ConstructorParameter[] parameters);
     }
 
-    /// <summary>A constructor argument given by name, ahead of what the registry holds.</summary>
+    /// <summary>A constructor argument given by name; the parts pass none.</summary>
     public class ConstructorParameter
     {
-        public ConstructorParameter(string name, object value)
-        {
-            Name = name;
-            Value = value;
-        }
-
-        public string Name { get; }
-
-        public object Value { get; }
     }
 }
 
@@ -70,8 +59,6 @@ namespace Finkit.ManicTime.Shared.AppSettings
     public static class SettingKeys
     {
         public const string RetryRecentFileOnFailure = "RetryRecentFileOnFailure";
-        public const string TimeZone = "TimeZone";
-        public const string DayStartShift = "DayStartShift";
     }
 
     public interface IGlobalAppSettingsSnapshot
@@ -81,7 +68,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
         T Get<T>(string key);
     }
 
-    /// <summary>The host's settings: a data directory, a time zone, a day-start shift and named values.</summary>
+    /// <summary>The host's settings: a data directory and named values. The time zone is this machine's, and a day starts at midnight.</summary>
     public class GlobalAppSettings
     {
         private readonly ConcurrentDictionary<string, object> values = new();
@@ -117,12 +104,10 @@ namespace Finkit.ManicTime.Shared.AppSettings
             return new Subscription(() => Changed -= safe);
         }
 
-        public TimeZoneInfo GetTimeZoneInfo(object user, bool locationAware) =>
-            values.TryGetValue(SettingKeys.TimeZone, out var id) ? TimeZoneInfo.FindSystemTimeZoneById((string)id) : TimeZoneInfo.Local;
+        public TimeZoneInfo GetTimeZoneInfo(object user, bool locationAware) => TimeZoneInfo.Local;
 
         /// <summary>The day-start shift: how long after midnight a day begins.</summary>
-        public TimeSpan? GetStubHelper(object user, bool locationAware) =>
-            values.TryGetValue(SettingKeys.DayStartShift, out var shift) ? (TimeSpan)shift : TimeSpan.Zero;
+        public TimeSpan? GetStubHelper(object user, bool locationAware) => TimeSpan.Zero;
 
         private sealed class Snapshot : IGlobalAppSettingsSnapshot
         {

@@ -11,28 +11,11 @@ namespace Finkit.ManicTime.Plugins.Timelines
 {
     public class TimelineType
     {
-        private readonly Func<string> getName;
-
-        public TimelineType(PluginInfo plugin, string typeName, Func<string> getName)
-        {
-            Plugin = plugin;
-            TypeName = typeName;
-            this.getName = getName;
-        }
-
-        public PluginInfo Plugin { get; }
+        public TimelineType(PluginInfo plugin, string typeName, Func<string> getName) => TypeName = typeName;
 
         public string TypeName { get; }
 
-        public string Name => getName();
-
-        public bool IsSecret { get; private set; }
-
-        public TimelineType WithIsSecret(bool isSecret)
-        {
-            IsSecret = isSecret;
-            return this;
-        }
+        public TimelineType WithIsSecret(bool isSecret) => this;
     }
 
     public class TimelineSource
@@ -43,22 +26,16 @@ namespace Finkit.ManicTime.Plugins.Timelines
     /// <summary>A timeline: its type, name and the named properties its plug-in keeps.</summary>
     public class Timeline
     {
-        private readonly Func<Timeline, string> getDefaultDisplayName;
-
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
             Type = timelineType;
             TimelineType = typeName;
-            GenericTypeName = genericTypeName;
-            this.getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType Type { get; }
 
         /// <summary>The name the timeline's type is registered under.</summary>
         public string TimelineType { get; set; }
-
-        public string GenericTypeName { get; }
 
         public string Name { get; set; }
 
@@ -83,8 +60,6 @@ namespace Finkit.ManicTime.Plugins.Timelines
             get => MaxProcessingInterval;
             set => MaxProcessingInterval = value;
         }
-
-        public string DefaultDisplayName => getDefaultDisplayName(this);
 
         public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
 
@@ -147,7 +122,6 @@ namespace Finkit.ManicTime.Plugins.Folders
 {
     public class Folder
     {
-        public string Name { get; set; }
     }
 }
 
@@ -224,8 +198,6 @@ namespace Finkit.ManicTime.Plugins
     {
         void RegisterTimelineType(TimelineType timelineType);
 
-        void RegisterTimelineFactory(string typeName, Func<Timeline> factory);
-
         void RegisterTimelineFactory<T>(string typeName, Func<T> factory) where T : Timeline;
 
         void RegisterTimelineEntityFactory(string typeName, Func<Activity> factory);
@@ -288,31 +260,16 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
     /// <summary>A kind of source a timeline can be added from, with its help link.</summary>
     public class SourceType
     {
-        private readonly Func<string> getDisplayName;
-
-        public SourceType(string name, Func<string> getDisplayName, int order)
-        {
-            Name = name;
-            this.getDisplayName = getDisplayName;
-            Order = order;
-        }
+        public SourceType(string name, Func<string> getDisplayName, int order) => Name = name;
 
         public string Name { get; }
 
-        public string DisplayName => getDisplayName();
-
-        public int Order { get; }
-
-        /// <summary>The help link; HelpUrl is the same value.</summary>
+        /// <summary>The help link.</summary>
         public string DocumentationUrl { get; set; }
-
-        public string HelpUrl => DocumentationUrl;
 
         public string DocumentationIconKey { get; set; }
 
         public Func<string> DocumentationName { get; set; }
-
-        public Func<string> AddTimelineWizardTitle { get; private set; }
 
         public SourceType WithHelpUrl(string url)
         {
@@ -326,11 +283,7 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
             return this;
         }
 
-        public SourceType WithAddTimelineWizardTitle(Func<string> title)
-        {
-            AddTimelineWizardTitle = title;
-            return this;
-        }
+        public SourceType WithAddTimelineWizardTitle(Func<string> title) => this;
 
         public void AddLink(Func<string> url, Func<string> name)
         {
@@ -353,18 +306,9 @@ namespace Finkit.ManicTime.Client.Views.DayView
 
     public class DayViewLoadResult
     {
-        public DayViewLoadResult(Activity[] activities, Folder[] folders, object timestamp)
-        {
-            Activities = activities;
-            Folders = folders;
-            Timestamp = timestamp;
-        }
+        public DayViewLoadResult(Activity[] activities, Folder[] folders, object timestamp) => Activities = activities;
 
         public Activity[] Activities { get; }
-
-        public Folder[] Folders { get; }
-
-        public object Timestamp { get; }
     }
 }
 
@@ -381,7 +325,7 @@ namespace Finkit.ManicTime.Client.Plugins
 
 namespace Finkit.ManicTime.Client.Timelines.Messaging
 {
-    /// <summary>Sends timeline changes to the host's server; the stand-in keeps them and bumps the version.</summary>
+    /// <summary>Sends timeline changes to the host's server; the stand-in only bumps the version.</summary>
     public class TimelinesMessageClient
     {
         public Task<Timeline> UpdateTimeline(Timeline timeline, CancellationToken cancellationToken)

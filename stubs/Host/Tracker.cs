@@ -107,7 +107,7 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public void SetBrowserUrl(string url) => Url = url;
     }
 
-    /// <summary>A document remembered for the process and window it was found in.</summary>
+    /// <summary>A document remembered for the executable it was found in.</summary>
     public class DocumentCache
     {
         private readonly string executablePath;
@@ -116,12 +116,9 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         {
             executablePath = applicationInfo.FilePath;
             DocumentInfo = documentInfo;
-            Option = option;
         }
 
         public DocumentInfo DocumentInfo { get; }
-
-        public DocumentCacheOption Option { get; }
 
         public DocumentInfo GetDocumentInfo() => DocumentInfo;
 

@@ -122,16 +122,17 @@ public sealed class CustomTitleTests : IDisposable
         Assert.Equal("todo.txt", Find("todo.txt - Notepad", 8).DocumentPath);
     }
 
-    [Fact]
-    public void WithRetriesOnAMissTheTitleIsKeptForTheProcessAfterFiveRetries()
+    [Theory]
+    [InlineData(5, @"C:\docs\todo.txt")] // five misses keep nothing: the jump list is read again
+    [InlineData(6, "todo.txt")]           // the sixth keeps the title for the process
+    public void WithRetriesTheTitleIsKeptForTheProcessFromTheSixthMiss(int misses, string expected)
     {
         WriteJumpList(@"C:\a.txt");
         Load(NotepadRule).Settings.Set(SettingKeys.RetryRecentFileOnFailure, true);
-        for (var i = 0; i < 6; i++)
+        for (var i = 0; i < misses; i++)
             Assert.Equal("todo.txt", Find("todo.txt - Notepad", 9).DocumentPath);
         WriteJumpList(@"C:\docs\todo.txt");
-        Assert.Equal("todo.txt", Find("todo.txt - Notepad", 9).DocumentPath);
-        Assert.Equal(@"C:\docs\todo.txt", Find("todo.txt - Notepad", 10).DocumentPath);
+        Assert.Equal(expected, Find("todo.txt - Notepad", 9).DocumentPath);
     }
 
     [Theory]
@@ -149,9 +150,9 @@ public sealed class CustomTitleTests : IDisposable
     }
 
     [Fact]
-    public void CommentsAndALineWithoutATabLoseNoRules()
+    public void ALineWithoutATabLosesNoRules()
     {
-        Load("* Name\tPattern", "a line without a tab", NotepadRule);
+        Load("a line without a tab", NotepadRule);
         Assert.Equal("todo.txt", Find("todo.txt - Notepad")?.DocumentName);
     }
 

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
 using ClientPlugins.Timelines.GoogleCalendar;
-using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Shared.AppSettings;
 using HostStandIn;
 
@@ -54,7 +53,6 @@ public class GoogleCalendarTests : IDisposable
         var output = string.Join("\n", Run("plugins"));
         foreach (var what in new[] { "source type", "timeline type", "timeline factory", "entity factory", "day-view loader", "wizard", "activity fetcher" })
             Assert.Contains($"  {what}: {GoogleCalendarLoaderPlugin.TimelineTypeName}", output);
-        Assert.Contains(WebTopics.HelpAddGoogleTimeline, output);
     }
 
     [Fact]

@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 }
             };
             var endpointAddress = new EndpointAddress(remoteAddress);
-            var exchangeServicePtClient = new ExchangeServicePortTypeClient(binding, endpointAddress);
+            using var exchangeServicePtClient = new ExchangeServicePortTypeClient(binding, endpointAddress);
 
             exchangeServicePtClient.ClientCredentials.UserName.UserName = username;
             exchangeServicePtClient.ClientCredentials.UserName.Password = password;

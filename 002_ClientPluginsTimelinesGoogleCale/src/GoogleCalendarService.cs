@@ -115,6 +115,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             evtListReq.TimeMax = to;
             evtListReq.SingleEvents = true;
             var calendarEvents = await evtListReq.ExecuteAsync();
+            var items = calendarEvents.Items.ToList();
+            while (calendarEvents.NextPageToken != null)
+            {
+                evtListReq.PageToken = calendarEvents.NextPageToken;
+                calendarEvents = await evtListReq.ExecuteAsync();
+                items.AddRange(calendarEvents.Items);
+            }
+            calendarEvents.Items = items;
             return calendarEvents;
         }
 

@@ -135,7 +135,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 NameTextBoxText = string.IsNullOrEmpty(State.Timeline.Name)
                     ? Resources.ResourceManager.GetString(StringTable.GetString(12895))
                     : State.Timeline.Name;
-                await LoadCalendarList();
+                try
+                {
+                    await LoadCalendarList();
+                }
+                catch (Exception e)
+                {
+                    Error = e;
+                }
             }
 
             Wizard.CanGoBack = isNewTimeline;
@@ -147,6 +154,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 CanAuthorize = false;
                 ConnectionStatusVisible = false;
+                Error = null;
                 cancellationSource = new CancellationTokenSource();
 
                 await ValidateCredentials(cancellationSource.Token);
@@ -166,17 +174,20 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 cancellationSource = null;
             }
 
-            try
+            if (credential != null)
             {
-                await LoadCalendarList();
-            }
-            catch (Exception e)
-            {
-                Error = e;
+                try
+                {
+                    await LoadCalendarList();
+                }
+                catch (Exception e)
+                {
+                    Error = e;
+                }
             }
 
             OnPropertyChanged(StringTable.GetString(12896));
-            IsNextEnabled = true;
+            IsNextEnabled = ConnectionSuccessful;
         }
 
         private async Task<bool> ValidateCredentials(CancellationToken cancellationToken)
@@ -215,7 +226,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 : NameTextBoxText;
             timeline.UpdateInterval = TimeSpan.FromMinutes(DataTables.GetDouble(0));
 
-            var selectedCalendars = CalendarList.Where(item => item.IsSelected).ToArray();
+            var selectedCalendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(item => item.IsSelected).ToArray();
             if (!selectedCalendars.Any())
             {
                 Error = new Exception(StringTable.GetString(13549));

@@ -190,6 +190,7 @@ public static class OutlookCalendarImporter
                         restrictedItems, null);
                 } // end while;
 
+                Marshal.ReleaseComObject(restrictedItems);
                 Marshal.ReleaseComObject(items);
                 Marshal.ReleaseComObject(folder);
             } // end foreach;

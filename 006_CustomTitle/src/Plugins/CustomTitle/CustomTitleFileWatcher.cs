@@ -93,10 +93,10 @@ namespace Plugins.CustomTitle
 				{
 					return;
 				}
-				if (string.Compare(e.FullPath, _path, StringComparison.OrdinalIgnoreCase) == 0)
-				{
-					OnChanged();
-				}
+			}
+			if (string.Compare(e.FullPath, _path, StringComparison.OrdinalIgnoreCase) == 0)
+			{
+				OnChanged();
 			}
 		}
 

@@ -17,7 +17,7 @@ namespace Plugins.Acrobat
         }
     
         protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) {
-            if (this.isAcrobatRunning) {
+            if (this.isAcrobatRunning && this.lastDocument == application.MainWindowTitle) {
                 return null;
             }
             if (this.lastDocument == application.MainWindowTitle) {

@@ -51,6 +51,16 @@ public class TrackerTests
     }
 
     [Fact]
+    public void AcrobatAsksAgainForTheNextTitleAfterAFailedLookup()
+    {
+        const string window = """{"ProcessName":"AcroRd32","FilePath":"C:\\A\\AcroRd32.exe","MainWindowTitle":"{0}.pdf - Adobe Acrobat Reader DC"}""";
+        const string lookup = "at Plugins.Acrobat.AcrobatRetreiver.GetAcrobatDocument()";
+        Assert.Contains(lookup, Run("document " + window.Replace("{0}", "a")));
+        Assert.DoesNotContain(lookup, Run("document " + window.Replace("{0}", "a")));
+        Assert.Contains(lookup, Run("document " + window.Replace("{0}", "b")));
+    }
+
+    [Fact]
     public void CheckForProcessKeepsOtherWindowsAwayFromTheComCalls()
     {
         var output = Run("""document {"ProcessName":"notepad","FilePath":"C:\\W\\notepad.exe","MainWindowTitle":"a.txt - Notepad"}""");

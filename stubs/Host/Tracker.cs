@@ -71,7 +71,7 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public string ExecutablePath { get => FilePath; set => FilePath = value; }
 
         public string MainWindowTitle { get; set; } = "";
-        public IntPtr ProcessHandle { get; set; }
+        public IntPtr WindowHandle { get; set; }
     }
 
     /// <summary>A document found in a window. Aliases share one value: Document = DocumentPath = FilePath,

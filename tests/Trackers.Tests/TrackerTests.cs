@@ -69,13 +69,14 @@ public class TrackerTests
     }
 
     [Theory]
-    [InlineData("Yandex", "browser", 14, "status from Yandex15ApplicationStatusProvider: Background")]
-    [InlineData("Yandex", "browser", 20, "status from Yandex15ApplicationStatusProvider: none")]
-    [InlineData("Yandex", "yandex", 14, "status from Yandex15ApplicationStatusProvider: none")]
-    [InlineData("Notepad", "browser", 14, "status from Yandex15ApplicationStatusProvider: none")]
-    public void YandexAnswersOnlyForAYandexBrowserBelowVersion15(string product, string process, int version, string expected)
+    [InlineData("\"Yandex\"", "browser", 15, "status from Yandex15ApplicationStatusProvider: Background")]
+    [InlineData("\"Yandex\"", "browser", 14, "status from Yandex15ApplicationStatusProvider: none")]
+    [InlineData("\"Yandex\"", "yandex", 20, "status from Yandex15ApplicationStatusProvider: none")]
+    [InlineData("\"Notepad\"", "browser", 20, "status from Yandex15ApplicationStatusProvider: none")]
+    [InlineData("null", "browser", 20, "status from Yandex15ApplicationStatusProvider: none")]
+    public void YandexAnswersOnlyForAYandexBrowserFromVersion15(string product, string process, int version, string expected)
     {
-        var output = Run($$"""status {"ProductName":"{{product}}","ProcessName":"{{process}}","ProductMajorVersion":{{version}}}""");
+        var output = Run($$"""status {"ProductName":{{product}},"ProcessName":"{{process}}","ProductMajorVersion":{{version}}}""");
         Assert.Equal(expected, output.Trim());
     }
 }

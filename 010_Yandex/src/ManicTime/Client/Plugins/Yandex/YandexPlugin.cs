@@ -32,7 +32,7 @@ namespace ManicTime.Client.Plugins.Yandex
             if (!UrlPatternMatcher.MatchesUrlPattern(application.ProductName, application.ProcessName, application.ProductMajorVersion))
                 return null;
 
-            var document = _automationDocumentRetreiver.GetDocumentFromProcess(application.ProcessHandle);
+            var document = _automationDocumentRetreiver.GetDocumentFromProcess(application.WindowHandle);
 
             if (document != null)
                 return document;
@@ -73,8 +73,8 @@ namespace ManicTime.Client.Plugins.Yandex
             {
                 return new DocumentInfo
                 {
-                    Url = url.Host,
-                    Title = url.AbsolutePath,
+                    Url = url.ToString(),
+                    Title = url.Host,
                     DataSource = _automationUrlRetreiverHelper.DataSourceWeb,
                 };
             }

@@ -23,6 +23,7 @@ namespace Plugins.Acrobat
             if (this.lastDocument == application.MainWindowTitle) {
                 return lastDocumentInfo;
             }
+            this.isAcrobatRunning = false;
             this.lastDocumentInfo = GetAcrobatDocument();
             this.lastDocument = application.MainWindowTitle;
             return lastDocumentInfo;

@@ -24,8 +24,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             for (var day = endDate; day >= startDate; day--)
             {
-                var startDateOffset = millisecondsIntToDateTimeOffset(day, utcOffset);
-                var endDateOffset = millisecondsIntToDateTimeOffset(day + 1, utcOffset);
+                var startDateOffset = DayStartToLocalTime(day, utcOffset);
+                var endDateOffset = DayStartToLocalTime(day + 1, utcOffset);
 
                 var activities =
                     _googleCalendarImporter.GetEvents(googleCalendarTimeline.UserKey,

@@ -11,13 +11,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar;
 
 public class GoogleCalendarDayViewLoader : IDayViewLoader
 {
-    private readonly ITimelineEntityFactory nd;
-    private readonly GoogleCalendarImporter ne;
+    private readonly ITimelineEntityFactory _timelineEntityFactory;
+    private readonly GoogleCalendarImporter _googleCalendarImporter;
 
     public GoogleCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, GoogleCalendarImporter googleCalendarImporter)
     {
-        nd = timelineEntityFactory;
-        ne = googleCalendarImporter;
+        _timelineEntityFactory = timelineEntityFactory;
+        _googleCalendarImporter = googleCalendarImporter;
     }
 
     public void BeginLoad(Dictionary<Finkit.ManicTime.Plugins.Timelines.Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Finkit.ManicTime.Plugins.Timelines.Timeline, DayViewLoadResult>, Exception> onLoadComplete)
@@ -34,10 +34,10 @@ public class GoogleCalendarDayViewLoader : IDayViewLoader
                             new[] { timeline }.ToDictionary(
                                 t => t,
                                 t => new DayViewLoadResult(
-                                    ne.GetEvents(
+                                    _googleCalendarImporter.GetEvents(
                                         ((GoogleCalendarTimeline)t).UserKey,
-                                        () => nd.Create<Group>(timeline),
-                                        () => nd.Create<Activity>(timeline),
+                                        () => _timelineEntityFactory.Create<Group>(timeline),
+                                        () => _timelineEntityFactory.Create<Activity>(timeline),
                                         ((GoogleCalendarTimeline)t).CalendarsToShow,
                                         fromLocalTime,
                                         toLocalTime),

@@ -8,13 +8,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar;
 
 public class GoogleCalendarImporter
 {
-    private readonly GoogleCalendarService nz;
-    private readonly GlobalAppSettings oa;
+    private readonly GoogleCalendarService _googleCalendarService;
+    private readonly GlobalAppSettings _globalAppSettings;
 
     public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
     {
-        nz = googleCalendarService;
-        oa = globalAppSettings;
+        _googleCalendarService = googleCalendarService;
+        _globalAppSettings = globalAppSettings;
     }
 
     public Activity[]
@@ -26,7 +26,7 @@ public class GoogleCalendarImporter
             DateTime from,
             DateTime to)
     {
-        return nz.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
+        return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
             .SelectMany(calendarGroup =>
             {
                 Group group = createGroup();
@@ -34,7 +34,7 @@ public class GoogleCalendarImporter
                 group.GroupKey = group.Key;
                 group.Color = calendarGroup.Color;
                 group.DisplayName = calendarGroup.Title;
-                TimeSpan offset = oa.GetStubHelper(null, false).Value;
+                TimeSpan offset = _globalAppSettings.GetStubHelper(null, false).Value;
 
                 return calendarGroup.CalendarEvents
                     .Where(calendarEvent => !calendarEvent.IsAllDay

@@ -41,26 +41,24 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     var timeline = timelinesWithTimestamp.Key;
 
-                    var tempTimeline = timeline;
-
-                    Func<Group> groupFactory = () => _timelineEntityFactory.Create<Group>(tempTimeline);
-                    Func<Activity> activityFactory = () => _timelineEntityFactory.Create<Activity>(tempTimeline);
+                    Func<Group> groupFactory = () => _timelineEntityFactory.Create<Group>(timeline);
+                    Func<Activity> activityFactory = () => _timelineEntityFactory.Create<Activity>(timeline);
 
                     try
                     {
-                        var tt = ExchangeCalendarImporter.GetEvents((ExchangeCalendarTimeline)tempTimeline, groupFactory, activityFactory,
+                        var activities = ExchangeCalendarImporter.GetEvents((ExchangeCalendarTimeline)timeline, groupFactory, activityFactory,
                             fromLocalTime, toLocalTime, _office365CalenderService, _ipe.DecryptPassword,
                             _globalAppSettings.GetStubHelper(null, false).Value);
 
                         var results = new Dictionary<Timeline, DayViewLoadResult>();
 
-                        results[tempTimeline] = new DayViewLoadResult(tt, new Folder[0], null);
+                        results[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
 
                         onLoadComplete(results, null);
                     }
                     catch (Exception ex)
                     {
-                        onLoadComplete(new[] { tempTimeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), ex);
+                        onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), ex);
                     }
                 }
             });

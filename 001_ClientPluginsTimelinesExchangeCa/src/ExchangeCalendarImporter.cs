@@ -24,21 +24,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     from,
                     to);
 
-                var activities = ProcessMngTable(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
+                var activities = CreateActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
 
                 return activities;
             }
 
             if (timeline.AccessToken != null)
             {
-                var def = Office365CalendarService.GetEvents(office365CalenderService, from, to, timeline).ToArray();
-                return ProcessMngTable(getNewActivity, getNewGroup, def, from, to, dayStartShift);
+                var calendarItems = Office365CalendarService.GetEvents(office365CalenderService, from, to, timeline).ToArray();
+                return CreateActivities(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift);
             }
 
             throw new Exception(Constants.Language.This_shouldnt_happen);
         }
 
-        private static Activity[] ProcessMngTable(Func<Activity> getNewActivity, Func<Group> getNewGroup, Office365CalendarItem[] items, DateTime from, DateTime to, TimeSpan dayStartShift)
+        private static Activity[] CreateActivities(Func<Activity> getNewActivity, Func<Group> getNewGroup, Office365CalendarItem[] items, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
             var activities = new List<Activity>();
             var timelineGroup = getNewGroup();
@@ -77,7 +77,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             return activities.ToArray();
         }
 
-        private static Activity[] ProcessMngTable(Func<Activity> getNewActivity, Func<Group> getNewGroup, CalendarItemType[] items, DateTime from, DateTime to, TimeSpan dayStartShift)
+        private static Activity[] CreateActivities(Func<Activity> getNewActivity, Func<Group> getNewGroup, CalendarItemType[] items, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
             var activities = new List<Activity>();
             var timelineGroup = getNewGroup();

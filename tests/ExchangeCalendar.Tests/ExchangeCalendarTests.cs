@@ -61,7 +61,7 @@ public class ExchangeCalendarTests
             Item("late", to.AddHours(-1).ToUniversalTime(), to.AddHours(1).ToUniversalTime(), false),
             Item("review", from.AddHours(10).ToUniversalTime(), from.AddHours(11).ToUniversalTime(), false, "Ana Novak", "Ben Ortiz")
         };
-        var process = typeof(ExchangeCalendarImporter).GetMethod("ProcessMngTable", BindingFlags.NonPublic | BindingFlags.Static,
+        var process = typeof(ExchangeCalendarImporter).GetMethod("CreateActivities", BindingFlags.NonPublic | BindingFlags.Static,
             new[] { typeof(Func<Activity>), typeof(Func<Group>), typeof(Office365CalendarItem[]), typeof(DateTime), typeof(DateTime), typeof(TimeSpan) });
         var activities = (Activity[])process.Invoke(null,
             new object[] { (Func<Activity>)(() => new Activity()), (Func<Group>)(() => new Group()), items, from, to, TimeSpan.Zero });

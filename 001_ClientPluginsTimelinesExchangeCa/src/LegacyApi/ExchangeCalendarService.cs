@@ -36,8 +36,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             exchangeServicePtClient.ClientCredentials.UserName.UserName = username;
             exchangeServicePtClient.ClientCredentials.UserName.Password = password;
 
-            var timeSpan = new CalendarViewType() { StartDate = from, EndDate = to, MaxEntriesReturned = 100, MaxEntriesReturnedSpecified = true };
-            return exchangeServicePtClient.FindCalendarItems(timeSpan);
+            var calendarView = new CalendarViewType() { StartDate = from, EndDate = to, MaxEntriesReturned = 100, MaxEntriesReturnedSpecified = true };
+            return exchangeServicePtClient.FindCalendarItems(calendarView);
         }
     }
 }

@@ -239,13 +239,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// </summary>
         private bool ValidateOnDispatcher()
         {
-            return System.Windows.Application.Current.Dispatcher.Invoke<bool>(new Func<bool>(this.ClearError));
+            return System.Windows.Application.Current.Dispatcher.Invoke<bool>(new Func<bool>(this.Validate));
         }
 
         /// <summary>
         /// Validates the page, resetting an invalid update interval to the default.
         /// </summary>
-        private bool ClearError()
+        private bool Validate()
         {
             if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out _))
             {

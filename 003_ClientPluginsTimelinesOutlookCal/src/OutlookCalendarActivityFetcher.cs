@@ -26,20 +26,19 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
             for (int date = endDate; date >= startDate; date--)
             {
-                OutlookCalendarTimeline timeline1 = (OutlookCalendarTimeline)timeline;
+                OutlookCalendarTimeline outlookTimeline = (OutlookCalendarTimeline)timeline;
 
                 IEnumerable<Activity> activities = OutlookCalendarImporter.GetEvents(
-                    timeline1.OutlookCalendars,
-                    timeline1.UseCategories,
-                    () => m_timelineEntityFactory.Create<Group>(timeline1),
-                    () => m_timelineEntityFactory.Create<Activity>(timeline1),
+                    outlookTimeline.OutlookCalendars,
+                    outlookTimeline.UseCategories,
+                    () => m_timelineEntityFactory.Create<Group>(outlookTimeline),
+                    () => m_timelineEntityFactory.Create<Activity>(outlookTimeline),
                     date.ToDateTimeOffset(timeZone).DateTime,
                     (date + 1).ToDateTimeOffset(timeZone).DateTime,
                     m_GlobalAppSettings.GetStubHelper(null, false).Value
                 );
 
-                var activities1 = activities.OrderByDescending(a => a.StartDateTime);
-                foreach (Activity activity in activities1)
+                foreach (Activity activity in activities.OrderByDescending(a => a.StartDateTime))
                     yield return activity;
             }
         }

@@ -35,16 +35,16 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         {
                             try
                             {
-                                OutlookCalendarTimeline _timeline = (OutlookCalendarTimeline)timeline;
+                                OutlookCalendarTimeline outlookTimeline = (OutlookCalendarTimeline)timeline;
 
                                 onLoadComplete(new[] { timeline }.ToDictionary(a => a, a =>
                                 {
                                     var dayStartShift = m_GlobalAppSettings.GetStubHelper(null, false).Value;
                                     return new DayViewLoadResult(OutlookCalendarImporter.GetEvents(
-                                        _timeline.OutlookCalendars,
-                                        _timeline.UseCategories,
-                                        () => m_timelineEntityFactory.Create<Group>(_timeline),
-                                        () => m_timelineEntityFactory.Create<Activity>(_timeline),
+                                        outlookTimeline.OutlookCalendars,
+                                        outlookTimeline.UseCategories,
+                                        () => m_timelineEntityFactory.Create<Group>(outlookTimeline),
+                                        () => m_timelineEntityFactory.Create<Activity>(outlookTimeline),
                                         fromLocalTime,
                                         toLocalTime,
                                         dayStartShift), new Folder[0], null);

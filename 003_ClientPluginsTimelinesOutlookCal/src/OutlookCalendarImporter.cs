@@ -10,7 +10,7 @@ public static class OutlookCalendarImporter
         Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to,
         TimeSpan dayStartShift)
     {
-        dynamic? ret = null;
+        dynamic? outlook = null;
 
         try
         {
@@ -18,7 +18,7 @@ public static class OutlookCalendarImporter
             {
                 try
                 {
-                    ret = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                    outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 } // end try;
                 catch (FileNotFoundException ex)
                 {
@@ -26,20 +26,20 @@ public static class OutlookCalendarImporter
                         throw;
 
                     Logger.Error(ex);
-                    ret = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                    outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 } // end catch;
             } // end try;
             catch (COMException ex)
             {
                 Logger.Error(ex);
 
-                ret = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
             } // end catch;
 
-            var session = ret!.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null,
-                ret, new object[] { });
-            var nameSpace = ret.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null,
-                ret, new object[] { "MAPI" });
+            var session = outlook!.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null,
+                outlook, new object[] { });
+            var nameSpace = outlook.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null,
+                outlook, new object[] { "MAPI" });
             var events = new List<Activity>();
 
             var listGroup = new OutlookGroups();
@@ -203,18 +203,18 @@ public static class OutlookCalendarImporter
         } // end try;
         finally
         {
-            if (ret != null)
-                Marshal.ReleaseComObject(ret);
+            if (outlook != null)
+                Marshal.ReleaseComObject(outlook);
         } // end finally;
     } // end method;
 
     public static List<OutlookCalendarFolder> GetAllCalendarFolders()
     {
-        object? ret = null;
+        object? outlook = null;
         try
         {
-            ret = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application")!);
-            object session = InvokeMember(ret!, "Session", System.Reflection.BindingFlags.GetProperty);
+            outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application")!);
+            object session = InvokeMember(outlook!, "Session", System.Reflection.BindingFlags.GetProperty);
             object folders = InvokeMember(session, "Folders", System.Reflection.BindingFlags.GetProperty);
 
             var list = new List<OutlookCalendarFolder>();
@@ -227,8 +227,8 @@ public static class OutlookCalendarImporter
         } // end try;
         finally
         {
-            if (ret != null)
-                Marshal.ReleaseComObject(ret);
+            if (outlook != null)
+                Marshal.ReleaseComObject(outlook);
         } // end finally;
     } // end method;
 

@@ -146,7 +146,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
             if (this.State.Timeline != null)
             {
-                var selectedCalendars = this.OutlookCalendars.Where(a => this.MyCalendars(a));
+                var selectedCalendars = this.OutlookCalendars.Where(a => this.IsTimelineCalendar(a));
                 selectedCalendars.Each(a => a.IsChecked = true);
 
                 this.Title = string.IsNullOrEmpty(this.State.Timeline.Name)
@@ -165,11 +165,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             return Task.Run(() => Application.Current.Dispatcher.Invoke(new Func<bool>(this.EnsureConnection)));
         }
 
-        private int GetCalendarColor(string a)
+        private int GetCalendarColor(string calendarName)
         {
             if (this.State.Timeline != null)
             {
-                OutlookCalendar calendar = ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.SingleOrDefault(_ => _.Name == a);
+                OutlookCalendar calendar = ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.SingleOrDefault(_ => _.Name == calendarName);
                 if (calendar != null)
                 {
                     return calendar.Color;
@@ -247,7 +247,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         public override bool IsLastPage => true;
 
-        private bool MyCalendars(OutlookCalendarModelItem a)
+        private bool IsTimelineCalendar(OutlookCalendarModelItem a)
         {
             return ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.Any(_ => _.Name == a.OutlookCalendarFolder.Name);
         }

@@ -6,9 +6,9 @@ using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.
 
 namespace Plugins.Acrobat
 {
-    [DocumentRetreiverAttribute(DocumentCacheOption = DocumentCacheOption.AfterProcessExit)]
+    [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.AfterProcessExit)]
     public class AcrobatRetreiver : DocumentRetreiverBase {
-        private bool isAcrobatRunning = false;
+        private bool lookupFailed = false;
         private string lastDocument = null;
     	private DocumentInfo lastDocumentInfo = null;
 
@@ -17,13 +17,13 @@ namespace Plugins.Acrobat
         }
     
         protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) {
-            if (this.isAcrobatRunning && this.lastDocument == application.MainWindowTitle) {
+            if (this.lookupFailed && this.lastDocument == application.MainWindowTitle) {
                 return null;
             }
             if (this.lastDocument == application.MainWindowTitle) {
                 return lastDocumentInfo;
             }
-            this.isAcrobatRunning = false;
+            this.lookupFailed = false;
             this.lastDocumentInfo = GetAcrobatDocument();
             this.lastDocument = application.MainWindowTitle;
             return lastDocumentInfo;
@@ -33,16 +33,16 @@ namespace Plugins.Acrobat
             object acrobat = null;
             object cAVdoc = null;
             object pdDoc = null;
-            object pdDoc1 = null;
+            object docInfo = null;
             try {
-                Type stType = Type.GetTypeFromProgID("AcroExch.App");
-                acrobat = Activator.CreateInstance(stType);
+                Type acrobatType = Type.GetTypeFromProgID("AcroExch.App");
+                acrobat = Activator.CreateInstance(acrobatType);
                 cAVdoc = AcrobatRetreiver.InvokeMember(acrobat, "GetActiveDoc", BindingFlags.InvokeMethod, null);
                 pdDoc = AcrobatRetreiver.InvokeMember(cAVdoc, "GetPDDoc", BindingFlags.InvokeMethod, null);
-                pdDoc1 = AcrobatRetreiver.InvokeMember(pdDoc, "GetInfo", BindingFlags.InvokeMethod, null);
-                object pdDoc2 = AcrobatRetreiver.InvokeMember(pdDoc1, "Item", BindingFlags.GetProperty, null);
-                if (pdDoc2 != null) {
-                    string path = pdDoc2.ToString();
+                docInfo = AcrobatRetreiver.InvokeMember(pdDoc, "GetInfo", BindingFlags.InvokeMethod, null);
+                object fileName = AcrobatRetreiver.InvokeMember(docInfo, "Item", BindingFlags.GetProperty, null);
+                if (fileName != null) {
+                    string path = fileName.ToString();
                     if (!path.Contains("Untitled")) {
                         path = string.Concat(path.Substring(1, 1), ":", path.Substring(2));
                         path = path.Replace('/', '\\');
@@ -57,11 +57,11 @@ namespace Plugins.Acrobat
             }
             catch(Exception ex) {
                 Console.WriteLine(ex);
-                isAcrobatRunning=true;
+                lookupFailed=true;
             }
             finally {
-                if (pdDoc1 != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pdDoc1);
+                if (docInfo != null) {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(docInfo);
                 }
                 if (pdDoc != null) {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(pdDoc);

@@ -37,8 +37,8 @@ namespace Plugins.Visio
                     return null;
                 }
                 DocumentInfo documentInfo = new DocumentInfo();
-                documentInfo.DocumentPath = (string)Path.GetDirectoryName(fullName);
-                documentInfo.Title = (string)fullName;
+                documentInfo.DocumentPath = Path.GetDirectoryName(fullName);
+                documentInfo.Title = fullName;
                 documentInfo.DocumentType = ResourceStrings.GetString(9721);
                 result = documentInfo;
             }

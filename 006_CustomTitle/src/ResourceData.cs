@@ -26,7 +26,7 @@ internal class ResourceData
 
 		private Tables()
 		{
-			Stream stream = aj.pn(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName()));
+			Stream stream = ResourceDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName()));
 			Load(stream);
 		}
 
@@ -168,16 +168,16 @@ internal class ResourceData
 
 	public static Array Deserialize(byte[] data)
 	{
-		Stream by = aj.pn(new MemoryStream(data));
+		Stream stream = ResourceDecoder.Decode(new MemoryStream(data));
 		try
 		{
-			return Tables.ReadObject(by);
+			return Tables.ReadObject(stream);
 		}
 		finally
 		{
-			if (by != null)
+			if (stream != null)
 			{
-				((IDisposable)by).Dispose();
+				stream.Dispose();
 			}
 		}
 	}

@@ -60,8 +60,8 @@ public sealed class CustomTitleTests : IDisposable
     public void FirstStartCreatesTheConfigurationFileFromTheDefaultText()
     {
         Load();
-        Assert.Equal(Resource.LocalizedText, File.ReadAllText(Rules));
-        Assert.StartsWith("*", Resource.LocalizedText);
+        Assert.Equal(Resource.DefaultRules, File.ReadAllText(Rules));
+        Assert.StartsWith("*", Resource.DefaultRules);
         Assert.Null(Find("todo.txt - Notepad"));
     }
 
@@ -72,7 +72,7 @@ public sealed class CustomTitleTests : IDisposable
     [InlineData("mine", "theirs", "theirs", true)]      // an edited configuration file is kept, the legacy file left
     public void TheLegacyFileIsMovedOrDropped(string legacy, string configuration, string expected, bool legacyLeft)
     {
-        string Text(string t) => t == "default" ? Resource.LocalizedText : t;
+        string Text(string t) => t == "default" ? Resource.DefaultRules : t;
         File.WriteAllText(Legacy, Text(legacy));
         if (configuration != null)
             File.WriteAllText(Rules, Text(configuration));

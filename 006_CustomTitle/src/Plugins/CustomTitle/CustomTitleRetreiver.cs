@@ -161,7 +161,7 @@ namespace Plugins.CustomTitle
 			}
 		}
 
-		private bool GetTitle(string path, string mask, string replacement, out string result)
+		private bool GetTitle(string title, string mask, string replacement, out string result)
 		{
 			int matchCount = 0;
 			MatchEvaluator eval = match =>
@@ -169,7 +169,7 @@ namespace Plugins.CustomTitle
 				matchCount++;
 				return match.Result(replacement);
 			};
-			result = Regex.Replace(path, mask, eval);
+			result = Regex.Replace(title, mask, eval);
 
 			return matchCount > 0;
 		}

@@ -19,7 +19,7 @@ namespace Plugins.CustomTitle
 		public bool Supported => Directory.Exists(folder);
 
 		// When set, a document no jump list holds is still reported found, so that the caller counts it as a retry.
-		public void SetFileTypeBasedOnFileExtension(bool incrementRetryCounter)
+		public void SetIncrementRetryCounter(bool incrementRetryCounter)
 		{
 			this.incrementRetryCounter = incrementRetryCounter;
 		}

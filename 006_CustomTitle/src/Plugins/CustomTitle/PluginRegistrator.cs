@@ -45,7 +45,7 @@ public class PluginRegistrator : IDisposable
     private void OnSettingsChanged(IGlobalAppSettingsSnapshot settingsSnapshot)
     {
         var incrementRetryCounter = settingsSnapshot.Get<bool?>(SettingKeys.RetryRecentFileOnFailure).GetValueOrDefault();
-        jumpListRecentFileRetriever.SetFileTypeBasedOnFileExtension(incrementRetryCounter);
+        jumpListRecentFileRetriever.SetIncrementRetryCounter(incrementRetryCounter);
     }
 
     private void MoveConfigurationFile(string oldFilePath, string newFilePath)
@@ -57,7 +57,7 @@ public class PluginRegistrator : IDisposable
                 return;
             }
 
-            if (File.ReadAllText(oldFilePath) == Resource.LocalizedText)
+            if (File.ReadAllText(oldFilePath) == Resource.DefaultRules)
             {
                 File.Delete(oldFilePath);
                 return;
@@ -65,7 +65,7 @@ public class PluginRegistrator : IDisposable
 
             if (File.Exists(newFilePath))
             {
-                if (File.ReadAllText(newFilePath) != Resource.LocalizedText)
+                if (File.ReadAllText(newFilePath) != Resource.DefaultRules)
                 {
                     return;
                 }
@@ -94,7 +94,7 @@ public class PluginRegistrator : IDisposable
             }
 
             EnsureDirectoryExists(filePath);
-            File.WriteAllText(filePath, Resource.LocalizedText);
+            File.WriteAllText(filePath, Resource.DefaultRules);
             TemporaryLogger.Log(ConfigurationFileCreatedMessage, filePath);
         }
         catch (Exception ex)

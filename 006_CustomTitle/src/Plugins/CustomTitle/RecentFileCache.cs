@@ -19,7 +19,7 @@ public class RecentFileCache
             return null;
         }
 
-        if (!cachedRecentFile.IsStale(applicationInfo))
+        if (!cachedRecentFile.IsValidFor(applicationInfo))
         {
             cachedRecentFile = null;
             _retryCount = 0;
@@ -50,60 +50,11 @@ public class RecentFileCache
             Handle = ProcessIdRetriever.GetProcessArgumentId(applicationInfo);
         }
 
-        public bool IsStale(ApplicationInfo applicationInfo)
+        public bool IsValidFor(ApplicationInfo applicationInfo)
         {
             return applicationInfo.ProcessId is not null
                    && ProcessIdRetriever.GetProcessArgumentId(applicationInfo) == Handle
                    && ValidForExecutableFullPath(applicationInfo);
-        }
-    }
-}
-
-[System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
-[System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal class Resource
-{
-    private static System.Resources.ResourceManager resourceMan;
-    private static System.Globalization.CultureInfo resourceCulture;
-
-    internal Resource()
-    {
-    }
-
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    internal static System.Resources.ResourceManager ResourceManager
-    {
-        get
-        {
-            if (object.ReferenceEquals(resourceMan, null))
-            {
-                System.Resources.ResourceManager temp = new System.Resources.ResourceManager("Plugins.CustomTitle.Resource", typeof(Resource).Assembly);
-                resourceMan = temp;
-            }
-
-            return resourceMan;
-        }
-    }
-
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    internal static System.Globalization.CultureInfo Culture
-    {
-        get
-        {
-            return resourceCulture;
-        }
-
-        set
-        {
-            resourceCulture = value;
-        }
-    }
-
-    internal static string LocalizedText
-    {
-        get
-        {
-            return ResourceManager.GetString("LastTimeString", resourceCulture);
         }
     }
 }

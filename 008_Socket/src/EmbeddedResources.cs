@@ -20,7 +20,7 @@ internal class EmbeddedResources {
  }
 
  public static Array LoadArray(byte[] data) {
-  Stream stream = y.gf(new MemoryStream(data));
+  Stream stream = ResourceDecoder.Decode(new MemoryStream(data));
   try {
    return EmbeddedData.ReadArray(stream);
   } finally {
@@ -59,7 +59,7 @@ internal class EmbeddedResources {
   }
 
   EmbeddedData() {
-   Stream stream = y.gf(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameGetter()));
+   Stream stream = ResourceDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameGetter()));
    Load(stream);
   }
 

@@ -10,7 +10,7 @@ namespace Plugins.Socket;
 
 public class DocumentSocketServer
 {
-    public static Dictionary<string, string> _mapProcessNames = new()
+    public static Dictionary<string, string> ProcessNameMap = new()
     {
         { "browser", "brave" },
         { "msedgewebview2", "msedge" },
@@ -40,11 +40,11 @@ public class DocumentSocketServer
         DocumentCacheByProcessName = new(null, TimeSpan.FromMinutes(1));
         InitializeWebSocket();
 
-        var timer1 = new Timer();
-        timer1.AutoReset = true;
-        timer1.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds;
-        timer1.Elapsed += Handler;
-        timer1.Start();
+        var timer = new Timer();
+        timer.AutoReset = true;
+        timer.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds;
+        timer.Elapsed += OnTimerElapsed;
+        timer.Start();
     }
 
     public static DocumentInfo? GetDocument(string processName, int? processId)
@@ -73,49 +73,48 @@ public class DocumentSocketServer
 
     private static DocumentInfo? ExtractBrowserMessageWithDefaults(BrowserMessage message)
     {
-        var mes = message;
-        mes.DocumentName = message.Title;
-        mes.DocumentType = "web";
-        return ExtractBrowserMessage(mes);
+        message.DocumentName = message.Title;
+        message.DocumentType = "web";
+        return ExtractBrowserMessage(message);
     }
 
-    private static string? CleanUrl(string? message, string documentType)
+    private static string? CleanUrl(string? url, string documentType)
     {
-        if (documentType != "url") return message;
+        if (documentType != "url") return url;
 
-        Uri.TryCreate(message, UriKind.Absolute, out var uri);
+        Uri.TryCreate(url, UriKind.Absolute, out var uri);
         if (uri == null) return null;
         return uri.ToString();
     }
 
-    private static string? CleanDocumentName(string message, string documentType)
+    private static string? CleanDocumentName(string document, string documentType)
     {
         if (documentType == "domain")
         {
-            Uri.TryCreate(message, UriKind.Absolute, out var uri);
+            Uri.TryCreate(document, UriKind.Absolute, out var uri);
             if (uri == null) return null;
             return uri.Host;
         }
 
         if (documentType == "file")
-            return Path.GetFileName(message);
+            return Path.GetFileName(document);
 
-        return message;
+        return document;
     }
 
     public static bool IsPrivate(string processName, int? processId)
     {
-        var findDocument = FindDocument(processName, processId);
-        return findDocument is not null ? findDocument.IsPrivate ?? false : false;
+        var message = FindDocument(processName, processId);
+        return message is not null ? message.IsPrivate ?? false : false;
     }
 
     private static BrowserMessage? FindDocument(string? processName, int? processId)
     {
         return DocumentCacheById.GetValueOrDefault(processId)
-                    ?? DocumentCacheByProcessName.GetValueOrDefault(_mapProcessNames.GetValueOrDefault(processName.ToValue())?.ToLowerInvariant() ?? processName.ToValue());
+                    ?? DocumentCacheByProcessName.GetValueOrDefault(ProcessNameMap.GetValueOrDefault(processName.ToValue())?.ToLowerInvariant() ?? processName.ToValue());
     }
 
-    private void Handler(object? sender, ElapsedEventArgs elapsedEventArgs)
+    private void OnTimerElapsed(object? sender, ElapsedEventArgs elapsedEventArgs)
     {
         InitializeWebSocket();
     }

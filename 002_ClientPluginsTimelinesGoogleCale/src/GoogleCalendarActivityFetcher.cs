@@ -24,14 +24,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             for (var day = endDate; day >= startDate; day--)
             {
-                var startDateOffset = DayStartToLocalTime(day, utcOffset);
-                var endDateOffset = DayStartToLocalTime(day + 1, utcOffset);
+                var dayStart = DayStartToLocalTime(day, utcOffset);
+                var dayEnd = DayStartToLocalTime(day + 1, utcOffset);
 
                 var activities =
                     _googleCalendarImporter.GetEvents(googleCalendarTimeline.UserKey,
                         () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline),
                         () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(timeline),
-                        googleCalendarTimeline.CalendarsToShow, startDateOffset, endDateOffset)
+                        googleCalendarTimeline.CalendarsToShow, dayStart, dayEnd)
                     .OrderByDescending(a => a.StartDateTime);
 
                 foreach (var activity in activities)

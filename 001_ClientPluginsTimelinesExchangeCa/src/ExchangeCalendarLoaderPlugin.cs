@@ -15,18 +15,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     [Plugin]
     public class ExchangeCalendarLoaderPlugin
     {
-        private readonly ITranslator _;
+        private readonly ITranslator _translator;
         private const string ManicTimePluginTimelineExchangecalendarName = "ManicTime.Plugin.ExchangeCalendar.Name";
 
         public ExchangeCalendarLoaderPlugin(IServiceLocator serviceLocator, ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, IObjectBuilder objectBuilder, PluginContext pluginContext, IServiceRegistry serviceRegistry)
         {
-            _ = translator;
+            _translator = translator;
 
             serviceRegistry.RegisterInstance<Office365Authentication>();
             serviceRegistry.RegisterInstance<Office365Credentials>();
             serviceRegistry.RegisterInstance<Office365CalendarService>();
 
-            var timelineType = new TimelineType(pluginContext.Plugin, "ExchangeCalendar", () => _.Translate(ManicTimePluginTimelineExchangecalendarName)).WithIsSecret(true);
+            var timelineType = new TimelineType(pluginContext.Plugin, "ExchangeCalendar", () => _translator.Translate(ManicTimePluginTimelineExchangecalendarName)).WithIsSecret(true);
 
             timelineTypeRegistry.RegisterTimelineType(timelineType);
 
@@ -45,7 +45,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 objectBuilder.Build<ExchangeCalendarActivityFetcher>());
 
             sourceTypeRegistry.RegisterSourceType(
-                new SourceType("ExchangeCalendar", () => _.Translate("ManicTime.Plugin.ExchangeCalendar.DisplayName"), Constants.SourceTypeOrder)
+                new SourceType("ExchangeCalendar", () => _translator.Translate("ManicTime.Plugin.ExchangeCalendar.DisplayName"), Constants.SourceTypeOrder)
                     .WithHelpUrl(WebTopics.HelpAddExchangeTimeline)
                     .WithIcon(Constants.IdIcon)
                     .WithAddTimelineWizardTitle(() => translator.Translate("ManicTime.Plugin.ExchangeCalendar.AddNewTimeline.Title")));

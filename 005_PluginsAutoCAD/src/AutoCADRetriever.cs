@@ -15,10 +15,10 @@ public class AutoCADRetriever : DocumentRetreiverBase
 
     protected override DocumentInfo? GetDocumentInfo(ApplicationInfo? application)
     {
-        return GetFilePathFromAutoCAD();
+        return GetDocumentFromAutoCAD();
     }
 
-    private DocumentInfo? GetFilePathFromAutoCAD()
+    private DocumentInfo? GetDocumentFromAutoCAD()
     {
         DocumentInfo? result = null;
 

@@ -36,10 +36,10 @@ public class LegacyExchangeTests : IDisposable
         File.Delete(itemsFile);
     }
 
-    private string[] Run(string command, string password)
+    private string[] Run(string command, string password, string username = "alice")
     {
         var output = new StringWriter();
-        new Commands(host, output).Run(command + $$""" {"Username":"alice","Password":"{{password}}"}""");
+        new Commands(host, output).Run(command + $$""" {"Username":"{{username}}","Password":"{{password}}"}""");
         return output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
     }
 
@@ -64,4 +64,8 @@ public class LegacyExchangeTests : IDisposable
     [Fact]
     public void AWrongPasswordHandsTheServicesFaultBack() =>
         Assert.Equal(new[] { "error: The user name or password is incorrect." }, Run("dayview ExchangeCalendar 2026-12-18 2026-12-19", "wrong"));
+
+    [Fact]
+    public void AnEmptyUserNameHandsTheCallsOwnErrorBack() =>
+        Assert.Equal(new[] { "error: The username cannot be empty. (Parameter 'userName')" }, Run("dayview ExchangeCalendar 2026-12-18 2026-12-19", "", ""));
 }

@@ -37,7 +37,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             exchangeServicePtClient.ClientCredentials.UserName.Password = password;
 
             var calendarView = new CalendarViewType() { StartDate = from, EndDate = to, MaxEntriesReturned = 100, MaxEntriesReturnedSpecified = true };
-            return exchangeServicePtClient.FindCalendarItems(calendarView);
+            try
+            {
+                return exchangeServicePtClient.FindCalendarItems(calendarView);
+            }
+            catch
+            {
+                // Closing a faulted channel throws and would hide the call's own error.
+                exchangeServicePtClient.Abort();
+                throw;
+            }
         }
     }
 }
